@@ -10,7 +10,7 @@ namespace pstn
 {
     public sealed class Start
     {
-        public static void pstnCall(PromptNestedEntityResult rs, out int pstnEndNumber, out string ent2BlockName)
+        public static void pstnCall(PromptNestedEntityResult rs, ref int pstnEndNumber, ref string ent2BlockName)
         {
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Editor ed = doc.Editor;

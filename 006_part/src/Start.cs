@@ -18,6 +18,7 @@ using Autodesk.AutoCAD.Internal;
 using NPOI.Util;
 using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
+using HorizontalAlignment = NPOI.SS.UserModel.HorizontalAlignment;
 
 
 //https://forum.dwg.ru/showthread.php?t=63714
@@ -508,7 +509,7 @@ namespace Specification
                     ++t;
 
                 }
-                string path1 = pathToDWG + $"\\КоординатыВершин-{closed}.xlsx";
+                string path1 = Path.Combine(pathToDWG, $"КоординатыВершин-{closed}.xlsx");
                 if (!File.Exists(path1)) { File.Delete(path1); }
                 using (FileStream fileData1 = new FileStream(path1, FileMode.Create, FileAccess.Write))
                 {
@@ -518,7 +519,7 @@ namespace Specification
                 //================
                 // Спецификация
                 //================
-                string path2 = pathToDWG + $"\\Спецификация-{closed}.xlsx";               
+                string path2 = Path.Combine(pathToDWG, $"Спецификация-{closed}.xlsx");               
 
                 XSSFWorkbook workbook2;
 

@@ -426,14 +426,14 @@ namespace MiteDor
         public static void AddF()
         {
             EdGraph.Start pon = new EdGraph.Start();
-            pon.EdGr1("AddF");
+            pon.RunFensysCommand("AddF");
         }
 
         [CommandMethod("gate")]
         public static void gate()
         {
             EdGraph.Start pon = new EdGraph.Start();
-            pon.EdGr1("ViK");
+            pon.RunFensysCommand("ViK");
         }
 
         [CommandMethod("spec")]

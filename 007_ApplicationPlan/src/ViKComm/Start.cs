@@ -14,7 +14,7 @@ namespace ViK
     public sealed class Start
     {
         public static void ViK(string fensysAddName, Point3d ptStart0, double baseScale0dbl,
-        out string region, out int regionToAdd, out Point3d ptToAdd1, out Point3d ptToAdd2, out double k1SVikToReg, out int keyFinish)
+        ref string region, ref int regionToAdd, ref Point3d ptToAdd1, ref Point3d ptToAdd2, ref double k1SVikToReg, ref int keyFinish)
         {
             string regionKey = "";
             string regionName = "";

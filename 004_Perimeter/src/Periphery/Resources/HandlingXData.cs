@@ -95,7 +95,7 @@ namespace Utilities
                 tr.Commit(); // закртыие транзакции        
             }
         }
-        public static void ReadFensys (PromptSelectionResult acSSPrompt, out string fensysAddName, out string lastAppStatus, out int regionsAmount, out double baseScale0dbl, out string fensysName, out ResultBuffer rb0)
+        public static void ReadFensys (PromptSelectionResult acSSPrompt, ref string fensysAddName, ref string lastAppStatus, ref int regionsAmount, ref double baseScale0dbl, ref string fensysName, ref ResultBuffer rb0)
         {
             Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
@@ -192,7 +192,7 @@ namespace Utilities
                 tr.Commit(); // закртыие транзакции          
             }
         }
-        public static void ReadRegion (string appName, string blockName, out string fensysAddName, out string panelsWidth0, out string panelsHeight0, out string pillarSection0, out string wallThickness0, out string pillarFasteningType0, out string concreteDepth0, out string guardDiametr0, out string panelsHeightAE0, out string fittingsDiametr0, out string panelName, out int rbChecked_0, out int rb1Checked_0, out int doChecked_0, out int do1Checked_0, out double halfPillar, out double oldAngle, out double currentAngle, out double angleEndToClose, out Point3d[] ptStart, out Point3d[] ptEndToClose, out Point3d[] ptEnd)
+        public static void ReadRegion (string appName, string blockName, ref string fensysAddName, ref string panelsWidth0, ref string panelsHeight0, ref string pillarSection0, ref string wallThickness0, ref string pillarFasteningType0, ref string concreteDepth0, ref string guardDiametr0, ref string panelsHeightAE0, ref string fittingsDiametr0, ref string panelName, ref int rbChecked_0, ref int rb1Checked_0, ref int doChecked_0, ref int do1Checked_0, ref double halfPillar, ref double oldAngle, ref double currentAngle, ref double angleEndToClose, ref Point3d[] ptStart, ref Point3d[] ptEndToClose, ref Point3d[] ptEnd)
         {
             Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
