@@ -30,7 +30,7 @@ static class Cad
                 int i = answers.FindIndex(a => a.Item1(f));
                 Action<Form> act = i >= 0 ? answers[i].Item2 : (x => { x.DialogResult = DialogResult.Cancel; x.Close(); });
                 if (i >= 0) answers.RemoveAt(i);
-                f.BeginInvoke((Action)(() => act(f)));
+                f.BeginInvoke((Action)(() => { act(f); handled.Remove(f); }));
             }
         };
     }
@@ -43,6 +43,7 @@ static class Cad
     {
         answers.Clear();
         Shown.Clear();
+        Views.Clear();
         return Host.NewDrawing(fileName);
     }
 
@@ -53,9 +54,22 @@ static class Cad
     {
         var output = new StringWriter();
         Host.Out = output;
-        Host.In = new StringReader(string.Join("\n", lines) + "\n");
+        Host.In = new Script(string.Join("\n", lines) + "\n");
         Host.Run();
         return output.ToString();
+    }
+
+    // Центр вида в момент чтения каждого ответа
+    public static readonly List<Autodesk.AutoCAD.Geometry.Point3d> Views = new List<Autodesk.AutoCAD.Geometry.Point3d>();
+
+    private class Script : StringReader
+    {
+        public Script(string s) : base(s) { }
+        public override string ReadLine()
+        {
+            Views.Add((Autodesk.AutoCAD.Geometry.Point3d)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("VIEWCTR"));
+            return base.ReadLine();
+        }
     }
 
     // Ответ на окно типа T: настроить поля и нажать кнопку
@@ -75,4 +89,40 @@ static class Cad
         typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
 
     public static T Control<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
+
+    // Забор из трёх участков: 3 панели по +X, поворот на 90° и 2 панели, поворот и 1 панель; зАвершить
+    public static string Fence()
+    {
+        Dialog<Perimeter.Panels>("button1");
+        Run("PRMTR", "0,0", "7590,0", "7590,5140", "4980,5140", "");
+        return Fensys().Name.Substring("FENSYS-".Length);
+    }
+
+    public static IEnumerable<Entity> ModelSpace =>
+        ((BlockTableRecord)Get(((BlockTable)Get(Db.BlockTableId))[BlockTableRecord.ModelSpace])).Cast<ObjectId>().Select(id => (Entity)Get(id));
+
+    public static DBObject Get(ObjectId id)
+    {
+        using (Transaction tr = Db.TransactionManager.StartTransaction()) return tr.GetObject(id, OpenMode.ForRead);
+    }
+
+    public static BlockTableRecord Block(string name) => (BlockTableRecord)Get(((BlockTable)Get(Db.BlockTableId))[name]);
+
+    public static BlockReference Fensys() => ModelSpace.OfType<BlockReference>().Single(r => r.Name.StartsWith("FENSYS-"));
+
+    // Вставки блоков внутри блока name, с вложенными (кроме блоков библиотеки)
+    public static List<BlockReference> Inside(string name) =>
+        Block(name).Cast<ObjectId>().Select(Get).OfType<BlockReference>()
+            .SelectMany(r => r.Name == "" ? Inside(r).Prepend(r) : new[] { r }).ToList();
+
+    private static IEnumerable<BlockReference> Inside(BlockReference r) =>
+        ((BlockTableRecord)Get(r.BlockTableRecord)).Cast<ObjectId>().Select(Get).OfType<BlockReference>();
+
+    public static object[] Values(ResultBuffer rb) => rb.AsArray().Select(v => v.Value).ToArray();
+
+    public static object[] Record(string key)
+    {
+        var nod = (DBDictionary)Get(Db.NamedObjectsDictionaryId);
+        return nod.Contains(key) ? Values(((Xrecord)Get(nod.GetAt(key))).Data) : null;
+    }
 }

@@ -244,7 +244,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void SetUcs(ObjectId ucsId)
         {
             var ucs = (UcsTableRecord)ucsId.Object;
-            Ucs = Matrix3d.FromAxes(ucs.Origin, ucs.XAxis, ucs.YAxis, ucs.XAxis.CrossProduct(ucs.YAxis));
+            Vector3d x = ucs.XAxis.GetNormal(), y = ucs.YAxis.GetNormal();
+            Ucs = Matrix3d.FromAxes(ucs.Origin, x, y, x.CrossProduct(y));
         }
         public void SetUcsToWorld() => Ucs = Matrix3d.Identity;
     }
