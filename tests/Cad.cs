@@ -47,6 +47,15 @@ static class Cad
         return Host.NewDrawing(fileName);
     }
 
+    // Сохранённый чертёж в новой временной папке; возвращает папку
+    public static string NewSaved()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "fence-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        New(Path.Combine(dir, "fence.dwg"));
+        return dir;
+    }
+
     public static Database Db => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
 
     // Выполняет сценарий командной строки до его конца; возвращает вывод

@@ -116,9 +116,7 @@ public class JobTests
     [Fact]
     public void Spec_WritesVertexCoordinatesAndSpecificationBesideDrawing()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "spec-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Cad.New(Path.Combine(dir, "fence.dwg"));
+        string dir = Cad.NewSaved();
         string name = Cad.Fence();
         Cad.Message(DialogResult.No);
         Cad.Run("SPEC", "3000,0", "0");
@@ -139,9 +137,7 @@ public class JobTests
     [Fact]
     public void Pstn_DrawsLeaderWithPositionOfPickedPanel()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "pstn-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Cad.New(Path.Combine(dir, "fence.dwg"));
+        Cad.NewSaved();
         string name = Cad.Fence();
         Cad.Message(DialogResult.Yes);
         Cad.Run("PSTN", "3000,0", "3000,-1000");
@@ -167,7 +163,7 @@ public class JobTests
     [Fact]
     public void Chrb_PrintsParametersAndPointsOfPickedRegion()
     {
-        Cad.New(Path.Combine(Path.GetTempPath(), "chrb.dwg"));
+        Cad.NewSaved();
         string name = Cad.Fence();
         // отказ SPEC оставляет участки забора отдельными вставками
         string output = Cad.Run("SPEC", "3000,0", "3", "7", "CHRB", "3000,0");

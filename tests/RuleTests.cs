@@ -28,7 +28,9 @@ public class RuleTests
         Assert.Equal(new[] { 3, 0, 4 }, Counts(name, 1));
         Assert.Equal(new[] { 2, 0, 3 }, Counts(name, 2));
 
-        Cad.Run("EDGR", "3000,0", "GRIP", "7590,5140", "", "7590,7670", "STEV");
+        // остаток 50 мм: последняя панель участка 1 делится на две укороченные; участок 3 получает одну укороченную
+        Cad.Run("EDGR", "3000,0", "GRIP", "7590,0", "", "7640,0", "GRIP", "7590,5140", "", "7590,7670", "STEV");
+        Assert.Equal(new[] { 2, 2, 5 }, Counts(name, 1));
         Assert.Equal(new[] { 1, 1, 3 }, Counts(name, 3));
         for (int region = 1; region <= 3; region++)
             Assert.Equal(Drawn(name, region), Counts(name, region));
@@ -107,9 +109,7 @@ public class RuleTests
     [Fact]
     public void Spec_SumsOnlyRegionsOfSegmentAndRefusesVerticesOutsideFence()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "seg-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Cad.New(Path.Combine(dir, "fence.dwg"));
+        string dir = Cad.NewSaved();
         string name = Cad.Fence();
         Cad.Message(DialogResult.No);
         Cad.Run("SPEC", "3000,0", "2", "3");
@@ -135,7 +135,7 @@ public class RuleTests
         Cad.Fence();
         Assert.Contains("Чертеж не сохранен!", Cad.Run("SPEC", "3000,0"));
 
-        Cad.New(Path.Combine(Path.GetTempPath(), "mistakes.dwg"));
+        Cad.NewSaved();
         string name = Cad.Fence();
         Assert.Contains("Не выбран объект!", Cad.Run("SPEC", "50000,50000"));
         Cad.Run("EDGR", "3000,0");

@@ -612,14 +612,11 @@ namespace Utilities
                                 }
                                 recordP.AppendEntity(b3);
 
-                                // Обновление конечного расчетного числа panelsCount
-                                panelsCount = panelsCount - 1;
-
                                 // Кол-во уменьшенных панелей
-                                panelsCountCut = 1;
+                                panelsCountCut = 2;
 
                                 // Количество устанавливаемых столбов
-                                pillarsCount = pillarsCount + 1;
+                                pillarsCount = pillarsCount + 2;
                             }
                             else
                             // Если lCut >= halfPillarRotation вставляем уменьшенную панель
