@@ -135,20 +135,23 @@ public class JobTests
     }
 
     [Fact]
-    public void Pstn_DrawsLeaderWithPositionOfPickedPanel()
+    public void Pstn_DrawsLeaderWithPositionOfPickedPanelOrPillar()
     {
         Cad.NewSaved();
         string name = Cad.Fence();
         Cad.Message(DialogResult.Yes);
-        Cad.Run("PSTN", "3000,0", "3000,-1000");
+        Cad.Message(DialogResult.Yes);
+        Cad.Run("PSTN", "3000,0", "3000,-1000", "PSTN", "7590,-30", "8000,-1000");
 
-        Assert.Contains("Позиция 1:\nПанель 2500x2030.", Cad.Shown.Single(s => s.Contains("Проставить?")));
+        // номера позиций - как в спецификации: панель, комплект крепления, столб
+        Assert.Contains("Позиция 1:\nПанель 2500x2030.", Cad.Shown.First(s => s.Contains("Проставить?")));
+        Assert.Contains("Позиция 3:\nСтолб 60x60x1.5.", Cad.Shown.Last(s => s.Contains("Проставить?")));
         var marks = Cad.ModelSpace.Where(e => e.Layer == "Positions - " + name).ToList();
-        Polyline leader = marks.OfType<Polyline>().Single();
+        Polyline leader = marks.OfType<Polyline>().First();
         Assert.Equal(new Point3d(3000, 0, 0), leader.GetPoint3dAt(0));
         Assert.Equal(new Point3d(3000, -1000, 0), leader.GetPoint3dAt(1));
-        Assert.Equal("1", marks.OfType<DBText>().Single().TextString);
-        Assert.Equal("dot", marks.OfType<BlockReference>().Single().Name);
+        Assert.Equal(new[] { "1", "3" }, marks.OfType<DBText>().Select(t => t.TextString));
+        Assert.Equal(new[] { "dot", "dot" }, marks.OfType<BlockReference>().Select(r => r.Name));
     }
 
     [Fact]

@@ -55,7 +55,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsNull => Object == null;
         public bool IsErased => Object != null && Object.IsErased;
         public Handle Handle => Object?.Handle ?? new Handle();
-        public Database Database => Object?.Database;
         public bool Equals(ObjectId id) => ReferenceEquals(Object, id.Object);
         public override bool Equals(object o) => o is ObjectId id && Equals(id);
         public override int GetHashCode() => Object?.GetHashCode() ?? 0;
@@ -111,7 +110,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public event EventHandler Modified;
 
         public virtual void Erase(bool erasing) => IsErased = erasing;
-        public void Erase() => Erase(true);
         public void UpgradeOpen() { }
         public void Dispose() { }
         internal void RaiseModified() => Modified?.Invoke(this, EventArgs.Empty);
@@ -165,7 +163,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class DBDictionary : DBObject, IEnumerable
+    public class DBDictionary : DBObject
     {
         private readonly Dictionary<string, ObjectId> entries = new Dictionary<string, ObjectId>(StringComparer.OrdinalIgnoreCase);
         public bool Contains(string key) => entries.TryGetValue(key, out ObjectId id) && !id.IsErased;
@@ -175,7 +173,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (entries.TryGetValue(key, out ObjectId old)) old.Object.Erase(true);
             return entries[key] = Database.Add(value, ObjectId);
         }
-        public IEnumerator GetEnumerator() => entries.Where(e => !e.Value.IsErased).GetEnumerator();
     }
 
     public abstract class SymbolTableRecord : DBObject
@@ -286,10 +283,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public DBObject GetObject(ObjectId id, OpenMode mode) =>
             id.Object ?? throw new Runtime.Exception("eNullObjectId");
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => GetObject(id, mode);
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) { }
         public void Commit() { }
-        public void Abort() { }
         public void Dispose() { }
     }
 

@@ -54,7 +54,6 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         public PromptIntegerOptions(string message) : base(message) { }
         public int DefaultValue { get; set; }
-        public bool UseDefaultValue { get; set; }
     }
     public class PromptSelectionOptions { public string MessageForAdding { get; set; } = "\nSelect objects: "; }
 
@@ -212,7 +211,7 @@ namespace Autodesk.AutoCAD.EditorInput
             {
                 string a = Host.Read(options.Message);
                 if (a == null) return new PromptIntegerResult(PromptStatus.Cancel, 0);
-                if (a.Length == 0) return options.UseDefaultValue ? new PromptIntegerResult(PromptStatus.OK, options.DefaultValue) : new PromptIntegerResult(PromptStatus.None, 0);
+                if (a.Length == 0) return new PromptIntegerResult(PromptStatus.None, 0);
                 if (int.TryParse(a, NumberStyles.Integer, CultureInfo.InvariantCulture, out int v)) return new PromptIntegerResult(PromptStatus.OK, v);
                 Host.Out.WriteLine("Requires an integer value.");
             }

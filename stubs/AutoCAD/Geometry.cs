@@ -24,7 +24,6 @@ namespace Autodesk.AutoCAD.Geometry
         public Vector3d GetVectorTo(Point3d p) => new Vector3d(p.X - X, p.Y - Y, p.Z - Z);
         public Point3d TransformBy(Matrix3d m) => m.Apply(X, Y, Z, 1);
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
-        public static Vector3d operator -(Point3d a, Point3d b) => b.GetVectorTo(a);
 
         public bool Equals(Point3d p) => X == p.X && Y == p.Y && Z == p.Z;
         public override bool Equals(object o) => o is Point3d p && Equals(p);
