@@ -193,4 +193,26 @@ public class RuleTests
         Cad.Run("GATE", "3000,0");
         Assert.Contains(Cad.Shown, s => s.Contains("Не выбран Тип Крепления Столба!"));
     }
+
+    [Fact]
+    public void Pstn_NumbersPanelTogetherWithItsAdditionalGuardPanel()
+    {
+        Cad.NewSaved();
+        Cad.Dialog<Perimeter.Panels>("button1", f =>
+        {
+            Cad.Control<CheckBox>(f, "checkBox1").Checked = true;
+            Cad.Control<ComboBox>(f, "comboBox7").Text = "500";
+            Cad.Control<ComboBox>(f, "comboBox8").Text = "1000";
+            Cad.Control<ComboBox>(f, "comboBox9").Text = "10";
+        });
+        Cad.Run("PRMTR", "0,0", "7590,0", "");
+        string name = Cad.Fensys().Name.Substring(7);
+        Assert.Equal(3, Cad.Inside("Reg1-" + name).Count(r => r.Name == "p2500DownWP"));
+
+        Cad.Message(DialogResult.Yes);
+        Cad.Run("PSTN", "3000,0", "4000,-1000");
+        var marks = Cad.ModelSpace.Where(e => e.Layer == "Positions - " + name).ToList();
+        Assert.Equal(new[] { "1", "2" }, marks.OfType<DBText>().Select(t => t.TextString));
+        Assert.Equal(new[] { "dot", "panR" }, marks.OfType<BlockReference>().Select(r => r.Name));
+    }
 }

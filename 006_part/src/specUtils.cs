@@ -60,8 +60,9 @@ namespace Specification
                 string[] subList = fittingsDiametr.Split('|');
                 string[] amount = (subList.Length > 1 ? subList[1] : "0-0-0").Split('-');
                 int whole = Convert.ToInt32(amount[0]), shortened = Convert.ToInt32(amount[1]), pillars = Convert.ToInt32(amount[2]);
-                Add("Панель " + panelsWidth + "x" + panelsHeight + (rb1Checked == 1 ? ", СББ" : rb1Checked == 2 ? ", ПББ" : "")
-                    + (doChecked == 1 ? ", ДО " + guardDiametr + ", высота ДО " + panelsHeightAE + ", арматура " + subList[0] : ""), whole, shortened);
+                Add("Панель " + panelsWidth + "x" + panelsHeight + (rb1Checked == 1 ? ", СББ" : rb1Checked == 2 ? ", ПББ" : ""), whole, shortened);
+                if (doChecked == 1)
+                    Add("Панель ДО " + panelsWidth + "x" + panelsHeightAE + ", ограждение " + guardDiametr + ", арматура " + subList[0], whole, shortened);
                 Add("Комплект крепления панели, столб " + pillarSection, whole + shortened, 0);
                 Add("Столб " + pillarSection + "x" + wallThickness + ", " + pillarFasteningType + ", бетонирование " + concreteDepth + " мм", pillars, 0);
             }
