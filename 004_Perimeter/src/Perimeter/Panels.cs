@@ -163,6 +163,17 @@ namespace Perimeter
             return groupBox;
         }
 
+        private Button NewButton(string name, string text, int x, EventHandler click)
+        {
+            Button button = new Button();
+            button.Name = name;
+            button.Text = text;
+            button.Location = new Point(x, 480);
+            button.Size = new Size(95, 32);
+            button.Click += click;
+            return button;
+        }
+
         private void InitializeComponent()
         {
             comboBox1 = NewComboBox("comboBox1", 6, 25, "2000", "2500", "3000");
@@ -199,18 +210,8 @@ namespace Perimeter
             groupBox4 = NewGroupBox("groupBox4", "Дополнительное ограждение", 12, 285, 349, 120, checkBox1, checkBox2, comboBox7, comboBox8, comboBox9);
             groupBox5 = NewGroupBox("groupBox5", "Масштаб", 12, 411, 349, 60, comboBox10);
 
-            button1 = new Button();
-            button1.Name = "button1";
-            button1.Text = "Отрисовать";
-            button1.Location = new Point(80, 480);
-            button1.Size = new Size(95, 32);
-            button1.Click += button1_Click;
-            button2 = new Button();
-            button2.Name = "button2";
-            button2.Text = "Завершить";
-            button2.Location = new Point(195, 480);
-            button2.Size = new Size(95, 32);
-            button2.Click += button2_Click;
+            button1 = NewButton("button1", "Отрисовать", 80, button1_Click);
+            button2 = NewButton("button2", "Завершить", 195, button2_Click);
 
             ClientSize = new Size(374, 524);
             Controls.AddRange(new Control[] { groupBox1, groupBox2, groupBox3, groupBox6, groupBox4, groupBox5, button1, button2 });
