@@ -56,7 +56,6 @@ namespace AcadHost
                 }
         }
 
-        public static IEnumerable<string> Commands => commands.Keys;
 
         // Новый пустой чертёж; имя файла чертежа делает его сохранённым (DWGTITLED, DWGPREFIX)
         public static Document NewDrawing(string fileName)
