@@ -56,7 +56,6 @@ namespace AcadHost
                 }
         }
 
-
         // Новый пустой чертёж; имя файла чертежа делает его сохранённым (DWGTITLED, DWGPREFIX)
         public static Document NewDrawing(string fileName)
         {
