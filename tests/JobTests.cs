@@ -52,9 +52,13 @@ public class JobTests
     {
         Cad.New();
         string name = Cad.Fence();
-        Cad.Run("EDGR", "3000,0", "GRIP", "7590,5140", "", "7590,7670", "STEV");
+        Cad.Run("EDGR", "3000,0", "GRIP", "7590,5140", "", "7590,7670");
+        Polyline edited = Cad.ModelSpace.OfType<Polyline>().Single();
+        Cad.Run("STEV");
 
         Assert.Empty(Cad.ModelSpace.OfType<Polyline>());
+        // STEV снимает с полилинии обработчик правки, подписанный EDGR
+        Assert.Null(typeof(DBObject).GetField("Modified", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(edited));
         Assert.Equal(new[] { "Reg1-" + name, "Reg2-" + name, "Reg3-" + name }, Cad.Inside(Cad.Fensys().Name).Select(r => r.Name));
         // второй участок стал длиннее на одну панель, третий начинается в перенесённой вершине
         Assert.Equal(3, Cad.Inside("Reg2-" + name).Count(r => r.Name == "p2500WP"));
@@ -107,8 +111,8 @@ public class JobTests
         BlockReference wicket = Cad.Inside("Reg2-" + name).Single();
         Assert.Equal("kViK", wicket.Name);
         Assert.Equal(new Point3d(1000, 0, 0), wicket.Position);
-        // окно ВиК по умолчанию отмечает ручной привод, и замок калитки не записывается
-        Assert.Equal(new object[] { "Region2-ViK", name, "Калитка", "FENCE", "Под бетонирование", "", "Ручной", "1100", "2000" },
+        // у калитки по умолчанию врезной замок; отмеченный, но недоступный ручной привод не записывается
+        Assert.Equal(new object[] { "Region2-ViK", name, "Калитка", "FENCE", "Под бетонирование", "Врезной", "", "1100", "2000" },
             Cad.Values(Cad.Block("Reg2-" + name).GetXDataForApplication("Region2-ViK")).Take(9));
         Assert.Contains(Cad.Inside("Reg1-" + name), r => r.Name == "pillar300" && r.Position == new Point3d(1000, 0, 0));
     }

@@ -34,6 +34,13 @@ public class RuleTests
         Assert.Equal(new[] { 1, 1, 3 }, Counts(name, 3));
         for (int region = 1; region <= 3; region++)
             Assert.Equal(Drawn(name, region), Counts(name, region));
+
+        // участок короче панели с остатком меньше зазора: ни панели, ни отрицательных количеств
+        Cad.New();
+        name = Cad.Fence();
+        Cad.Run("EDGR", "3000,0", "GRIP", "4980,5140", "", "7450,5140", "STEV");
+        Assert.Equal(new[] { 0, 0, 1 }, Counts(name, 3));
+        Assert.Equal(Drawn(name, 3), Counts(name, 3));
     }
 
     [Fact]
@@ -137,9 +144,11 @@ public class RuleTests
 
         Cad.NewSaved();
         string name = Cad.Fence();
+        Assert.Contains("Result Buffer текущего участка пуст!", Cad.Run("CHRB", "3000,0"));
         Assert.Contains("Не выбран объект!", Cad.Run("SPEC", "50000,50000"));
         Cad.Run("EDGR", "3000,0");
         Assert.Contains("Выбранный объект не является блоком!", Cad.Run("SPEC", "3000,0"));
+        Assert.Contains("Выбранный объект не является блоком!", Cad.Run("PSTN", "3000,0"));
 
         Cad.New();
         Cad.Dialog<Perimeter.Panels>("button1");
@@ -173,6 +182,35 @@ public class RuleTests
         string output = Cad.Run("GATE", "3000,0", "3000,500");
         Assert.Contains("Указанная точка не является одним из концов участка!", output);
         Assert.Equal(new[] { 1, 2, 3 }.Select(i => "Reg" + i + "-" + name), Cad.Inside(Cad.Fensys().Name).Select(r => r.Name));
+
+        // точка на линии участка: совпадает с концом только по Y
+        Cad.Dialog<ViK.vikChoise>("button1");
+        Assert.Contains("Указанная точка не является одним из концов участка!", Cad.Run("GATE", "3000,0", "3000,0"));
+        Assert.Equal(new[] { 1, 2, 3 }.Select(i => "Reg" + i + "-" + name), Cad.Inside(Cad.Fensys().Name).Select(r => r.Name));
+    }
+
+    [Fact]
+    public void Gate_LeavesFenceWholeOnEscOrOrdinaryBlock()
+    {
+        Cad.New();
+        string name = Cad.Fence();
+        var regions = new[] { 1, 2, 3 }.Select(i => "Reg" + i + "-" + name).ToList();
+        Cad.Dialog<ViK.vikChoise>("button1");
+        Cad.Run("GATE", "3000,0", "esc");
+        Assert.Equal(regions, Cad.Inside(Cad.Fensys().Name).Select(r => r.Name));
+        Cad.Dialog<ViK.vikChoise>("button1");
+        Cad.Run("GATE", "3000,0", "0,0", "esc");
+        Assert.Equal(regions, Cad.Inside(Cad.Fensys().Name).Select(r => r.Name));
+
+        // обычный блок без "-" в имени на линии забора
+        using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
+        {
+            var modelSpace = (BlockTableRecord)tr.GetObject(((BlockTable)tr.GetObject(Cad.Db.BlockTableId, OpenMode.ForRead))[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+            modelSpace.AppendEntity(new BlockReference(new Point3d(3000, 0, 0), Cad.Block("pillar300").ObjectId));
+        }
+        Cad.Dialog<ViK.vikChoise>("button1");
+        Assert.Contains("Выбранный объект не является блоком!", Cad.Run("GATE", "3000,0"));
+        Assert.Equal(regions, Cad.Inside(Cad.Fensys().Name).Select(r => r.Name));
     }
 
     [Fact]
@@ -214,5 +252,78 @@ public class RuleTests
         var marks = Cad.ModelSpace.Where(e => e.Layer == "Positions - " + name).ToList();
         Assert.Equal(new[] { "1", "2" }, marks.OfType<DBText>().Select(t => t.TextString));
         Assert.Equal(new[] { "dot", "panR" }, marks.OfType<BlockReference>().Select(r => r.Name));
+    }
+
+    [Fact]
+    public void Addf_ReadsMainRegionWithTwoDigitNumber()
+    {
+        Cad.New();
+        Cad.Dialog<Perimeter.Panels>("button1");
+        // девять участков по оси X и десятый вверх
+        Cad.Run(new[] { "PRMTR" }.Concat(Enumerable.Range(0, 10).Select(i => i * 2600 + ",0")).Concat(new[] { "23400,5140", "" }).ToArray());
+        string main = Cad.Fensys().Name.Substring(7);
+        Cad.Dialog<Perimeter.Panels>("button1");
+        Cad.Run("PRMTR", "0,20000", "5060,20000", "");
+        string attached = Cad.ModelSpace.OfType<BlockReference>().Select(r => r.Name).Single(n => n != "FENSYS-" + main).Substring(7);
+
+        Point3d pick = new Point3d(1250, 0, 0).TransformBy(Cad.Inside("Reg10-" + main).First(r => r.Name == "").BlockTransform);
+        Cad.Run("ADDF", "0,20000", FormattableString.Invariant($"{pick.X},{pick.Y}"), FormattableString.Invariant($"{pick.X + 500},{pick.Y}"));
+
+        // присоединённый забор отходит поперёк участка 10 (почти вертикального), а не участка 1
+        Point3d start = (Point3d)Cad.Values(Cad.Block("Reg1-" + attached).GetXDataForApplication("Region1"))[20];
+        Assert.Equal(70, start.DistanceTo(pick), 3);
+        Assert.True(start.X - pick.X > 60);
+    }
+
+    [Fact]
+    public void CheckDist_AllowsForCornerPillarOnlyWhereFenceTurns()
+    {
+        Cad.New();
+        Cad.Dialog<Perimeter.Panels>("button1");
+        Cad.Run("PRMTR", "0,0", "7590,0", "15390,0", "15390,5140", "");
+        string name = Cad.Fensys().Name.Substring(7);
+        Cad.Run("EDGR", "3000,0", "GRIP", "15180,0", "", "15390,0");
+        var output = new StringWriter();
+        AcadHost.Host.Out = output;
+        EdGraph.RegionRecordManager.CheckDist("Завершить", name, 3);
+
+        // средний участок 7800 мм продолжает первый по прямой: остаток 300 мм не меньше допустимых 260 мм
+        Assert.DoesNotContain("Участок 2", output.ToString());
+    }
+
+    [Fact]
+    public void Edgr_ErasesVertexNumbersLayerOfSpecification()
+    {
+        Cad.NewSaved();
+        string name = Cad.Fence();
+        Cad.Message(DialogResult.No);
+        Cad.Run("SPEC", "3000,0", "0", "EDGR", "3000,0");
+
+        Assert.DoesNotContain(Cad.ModelSpace, e => e.Layer == "Text - " + name);
+        Assert.False(((LayerTable)Cad.Get(Cad.Db.LayerTableId)).Has("Text - " + name));
+        Assert.Single(Cad.ModelSpace.OfType<Polyline>());
+    }
+
+    [Fact]
+    public void Spec_AnswersOpenCoordinatesWorkbookAndKeepsFence()
+    {
+        string dir = Cad.NewSaved();
+        string name = Cad.Fence();
+        // книгу держит открытой программа электронных таблиц
+        using (new FileStream(Path.Combine(dir, "КоординатыВершин-" + name + ".xlsx"), FileMode.Create, FileAccess.Write, FileShare.None))
+            Assert.Contains("Ошибка: не закрыт файл координат вершин!", Cad.Run("SPEC", "3000,0", "0"));
+        Assert.Equal(new[] { 1, 2, 3 }.Select(i => "Reg" + i + "-" + name), Cad.Inside(Cad.Fensys().Name).Select(r => r.Name));
+    }
+
+    [Fact]
+    public void Ribbon_RebuildsTabOnceOnThemeChange()
+    {
+        Cad.New();
+        string build = Cad.Run("FLITE");
+        string output = Cad.Run("RLITE", "COLORTHEME", "1");
+        Cad.Run("COLORTHEME", "0");
+        // обработчик прежнего вызова снят: вкладка строится заново один раз
+        int Builds(string text) => text.Split(new[] { "PresentationFramework" }, StringSplitOptions.None).Length - 1;
+        Assert.Equal(Builds(build), Builds(output.Substring(output.IndexOf("COLORTHEME"))));
     }
 }

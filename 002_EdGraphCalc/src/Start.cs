@@ -196,7 +196,7 @@ namespace EdGraph
                     {
                         List<string> layerName1lst = new List<string>();
 
-                        using (LayerTableRecord acLyrTblRec = new LayerTableRecord())
+                        using (LayerTableRecord acLyrTblRec = (LayerTableRecord)acTrans1.GetObject(acLyrTbl1[sLayerName1], OpenMode.ForWrite))
                         {
                             acLyrTblRec.Name = sLayerName1;
 
@@ -561,7 +561,7 @@ namespace EdGraph
 
 					if (application == "EdGr")
 					{
-						acPoly.Modified += new EventHandler(acPolyMod);
+						acPoly.Modified += acPolyModHandler = new EventHandler(acPolyMod);
 					}
 
 					acTrans1.Commit();
@@ -622,11 +622,11 @@ namespace EdGraph
                     SelectionSet sset = res.Value;
                     foreach (SelectedObject so in sset)
                     {
-                        Entity en = tr.GetObject(so.ObjectId, OpenMode.ForWrite) as Entity;
+                        Entity en = tr.GetObject(so.ObjectId, OpenMode.ForRead) as Entity;
                         if (en.Handle == fensysHandle)
                         {
                             var polyl = en as Autodesk.AutoCAD.DatabaseServices.Polyline;
-                            polyl.Modified -= new EventHandler(acPolyMod);
+                            polyl.Modified -= acPolyModHandler;
                             break;
                         }
                     }
@@ -1045,7 +1045,7 @@ namespace EdGraph
 						string btrName = btr.Name;
 						string[] btrNameArr = btrName.Split('-');
 						string[] btrNameArr1 = btrNameArr[0].Split('g');
-						string xDataKeyRegion = btrNameArr1[1];
+						string xDataKeyRegion = btrNameArr1.Length > 1 ? btrNameArr1[1] : "";
 						string xDataKey1 = "Region" + xDataKeyRegion;
 
                         rez = btr.GetXDataForApplication(xDataKey1);
@@ -1087,5 +1087,7 @@ namespace EdGraph
         }
 
 		private Autodesk.AutoCAD.DatabaseServices.Polyline acPoly = null;
+		// Обработчик, подписанный EdGr: StEv вызывается на другом экземпляре и снимает именно его
+		private static EventHandler acPolyModHandler;
     }
 }

@@ -409,7 +409,7 @@ namespace Utilities
 
                         // Проверка остатка длины (должен не превышать погрешность = 0,5)
                         double lCut = dist - i * lBlock;
-                        if (lCut < eps) lCut = 0.0;
+                        if (lCut < eps || (i == 0 && lCut < halfPillarRotation)) lCut = 0.0;
                         if (lCut != 0.0 && lCut < halfPillarRotation)
                         {
                             i--;

@@ -19,7 +19,7 @@ namespace pstn
             string ent1BlockName = "";
             ent2BlockName = "";
 
-            if (rs.Status == PromptStatus.OK)
+            if (rs.Status == PromptStatus.OK && rs.GetContainers().Length >= 3)
             {
                 ObjectId[] array = rs.GetContainers();
                 ObjectId PickId = rs.ObjectId;

@@ -511,9 +511,18 @@ namespace Specification
                 }
                 string path1 = Path.Combine(pathToDWG, $"КоординатыВершин-{closed}.xlsx");
                 if (!File.Exists(path1)) { File.Delete(path1); }
-                using (FileStream fileData1 = new FileStream(path1, FileMode.Create, FileAccess.Write))
+                try
                 {
-                    workbook1.Write((Stream)fileData1);
+                    using (FileStream fileData1 = new FileStream(path1, FileMode.Create, FileAccess.Write))
+                    {
+                        workbook1.Write((Stream)fileData1);
+                    }
+                }
+                catch (IOException)
+                {
+                    Application.ShowAlertDialog("Ошибка: не закрыт файл координат вершин!\nЗакройте файл и повторите операцию.");
+                    Utilities.HandlingXData.WriteFensys(fensysHandle, closed, regionCount, factor);
+                    return;
                 }
 
                 //================

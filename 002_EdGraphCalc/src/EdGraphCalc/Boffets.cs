@@ -532,7 +532,7 @@ namespace EdGraph
                     if ((Math.Abs(angle - angleFinal) > angle1 && Math.Abs(angle - angleFinal) < angle2) ||
                        (Math.Abs(angle - angleFinal) > (2 * Math.PI - angle2)
                        && Math.Abs(angle - angleFinal) < (2 * Math.PI - angle1)) ||
-                       (Math.Abs(angle - angleFinal) > (Math.PI / 4) || Math.Abs(angle - angleFinal) < (4.5 * Math.PI / 3))
+                       (Math.Abs(angle - angleFinal) > (Math.PI / 4) && Math.Abs(angle - angleFinal) < (4.5 * Math.PI / 3))
                        )
                     {
                         dist -= (2 * miteDor + fenceModuleThickness);

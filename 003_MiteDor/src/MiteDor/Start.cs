@@ -44,6 +44,11 @@ namespace MiteDor
             FLite1(1);
         }
 
+        // Обработчик переменных последней построенной вкладки (снимается перед новой подпиской) и обработчик выхода,
+        // который возвращает RIBBONICONRESIZE первого вызова FLite1 (подписывается один раз)
+        private static SystemVariableChangedEventHandler sysVarChangedHandler;
+        private static BeginQuitEventHandler beginQuitHandler;
+
         public static void FLite1(int keyBatton2)
         {
             ResourceManager res_man = new ResourceManager(typeof(Start));
@@ -73,7 +78,7 @@ namespace MiteDor
                         if (tab.Id.Equals("TELMETRA_ID") & tab.Title.Equals("TELMETRA"))
                         {
                             ribbon.Tabs.Remove(tab);
-                            Application.SystemVariableChanged -= Application_SystemVariableChanged;
+                            Application.SystemVariableChanged -= sysVarChangedHandler;
                             break;
                         }
                     }
@@ -107,8 +112,9 @@ namespace MiteDor
                 if (!FindRibbonTab())
                 {
                     BuildRibbonTab();
-                    Application.SystemVariableChanged += Application_SystemVariableChanged;
-                    Application.BeginQuit += Application_BeginQuit;
+                    Application.SystemVariableChanged -= sysVarChangedHandler;
+                    Application.SystemVariableChanged += sysVarChangedHandler = Application_SystemVariableChanged;
+                    if (beginQuitHandler == null) Application.BeginQuit += beginQuitHandler = Application_BeginQuit;
                 }
             }
 

@@ -105,6 +105,7 @@ namespace ViK
                 recordP.AppendEntity(br);
                 bt.Add(recordP);
                 tr.AddNewlyCreatedDBObject(recordP, true);
+                tr.AddNewlyCreatedDBObject(br, true);
                 using (BlockReference acBlRef = new BlockReference(new Point3d(0, 0, 0), recordP.ObjectId))
                 {
                     BlockTableRecord btr = tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;

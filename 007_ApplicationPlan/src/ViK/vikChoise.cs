@@ -340,7 +340,7 @@ namespace ViK
                         }
                         else
                         {
-                            if (radioButton8.Checked)
+                            if (radioButton8.Checked && radioButton8.Enabled)
                             {
                                 this.driveChecked = 8;
                             }

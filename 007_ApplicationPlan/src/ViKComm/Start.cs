@@ -166,7 +166,7 @@ namespace ViK
                         BlockTableRecord btr = (BlockTableRecord)tr.GetObject(pBlkRef.BlockTableRecord, OpenMode.ForRead);
                         regionName = btr.Name;
                         string[] blockNameArr = regionName.Split('-');
-                        if (blockNameArr[1] == fensysAddName)
+                        if (blockNameArr.Length > 1 && blockNameArr[1] == fensysAddName)
                         {
                             blockNameArr = blockNameArr[0].Split('g');
                             region = blockNameArr[1];
@@ -194,9 +194,10 @@ namespace ViK
                     tr.Commit();
                 }
             }
-            if (blockCheck != 1)
+            if (blockCheck != 1 || region == "")
             {
                 Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog("Выбранный объект не является блоком!");
+                keyFinish = 1;
                 return;
             }
 
@@ -220,14 +221,15 @@ namespace ViK
             if (ppr.Status == PromptStatus.Cancel)
             {
                 Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("OSMODE", OsmodeBack);
+                keyFinish = 1;
                 return;
             }
 
             if (region != "1")
             {
                 //Если первый регион НЕ подходит, второй регион ВОЗМОЖНО
-                if (Math.Truncate(ptStart0.X) != Math.Truncate(ptRem1.X) && Math.Truncate(ptStart0.Y) != Math.Truncate(ptRem1.Y) &&
-                   Math.Truncate(ptStart0.X) != Math.Truncate(ptRem3[0].X) && Math.Truncate(ptStart0.Y) != Math.Truncate(ptRem3[0].Y))
+                if ((Math.Truncate(ptStart0.X) != Math.Truncate(ptRem1.X) || Math.Truncate(ptStart0.Y) != Math.Truncate(ptRem1.Y)) &&
+                   (Math.Truncate(ptStart0.X) != Math.Truncate(ptRem3[0].X) || Math.Truncate(ptStart0.Y) != Math.Truncate(ptRem3[0].Y)))
                 {
                     Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog("Указанная точка не является одним из концов участка!");
                     Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("OSMODE", OsmodeBack);
@@ -238,8 +240,8 @@ namespace ViK
             else
             {
                 //Если первый ВОЗМОЖНО, второй только при ячтении значение Reg(N-1) имеет НЕ дефолтное значение
-                if (Math.Truncate(ptStart0.X) != Math.Truncate(pts[0].X) && Math.Truncate(ptStart0.Y) != Math.Truncate(pts[0].Y) &&
-                   Math.Truncate(ptStart0.X) != Math.Truncate(ptRem3[0].X) && Math.Truncate(ptStart0.Y) != Math.Truncate(ptRem3[0].Y))
+                if ((Math.Truncate(ptStart0.X) != Math.Truncate(pts[0].X) || Math.Truncate(ptStart0.Y) != Math.Truncate(pts[0].Y)) &&
+                   (Math.Truncate(ptStart0.X) != Math.Truncate(ptRem3[0].X) || Math.Truncate(ptStart0.Y) != Math.Truncate(ptRem3[0].Y)))
                 {
                     Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog("Указанная точка не является одним из концов участка!");
                     Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("OSMODE", OsmodeBack);
@@ -252,6 +254,11 @@ namespace ViK
             //Указание расстояния от точки привязки до оси ближайшего столба ВиК
             PromptDoubleOptions pdo = new PromptDoubleOptions("\n Введите расстояние (в мм) от точки привязки до оси ближаейшего столба ВиК:");
             PromptDoubleResult pdr = acDoc.Editor.GetDouble(pdo);
+            if (pdr.Status != PromptStatus.OK)
+            {
+                keyFinish = 1;
+                return;
+            }
             //осуществляем вставку ВиК
             double fenceLength = 0;         //Длина ограждения
             double distOffset = 0;          //Смещение точки привязки от ближайшего столба ВиК

@@ -206,7 +206,7 @@ namespace AddFens
                     if (blkRef != null)
                     {
                         isBlock = 1;
-                        fensysOtherIndex = blkRef.Name.Remove(4).Remove(0, 3);
+                        fensysOtherIndex = blkRef.Name.Split('-')[0].Remove(0, 3);
                     }
                     else
                     {
