@@ -207,6 +207,7 @@ public class RuleTests
         {
             var modelSpace = (BlockTableRecord)tr.GetObject(((BlockTable)tr.GetObject(Cad.Db.BlockTableId, OpenMode.ForRead))[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
             modelSpace.AppendEntity(new BlockReference(new Point3d(3000, 0, 0), Cad.Block("pillar300").ObjectId));
+            tr.Commit();
         }
         Cad.Dialog<ViK.vikChoise>("button1");
         Assert.Contains("Выбранный объект не является блоком!", Cad.Run("GATE", "3000,0"));
