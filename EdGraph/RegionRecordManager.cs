@@ -382,14 +382,14 @@ namespace EdGraph
             Point3d secondPoint;
 
             double angle;
+            double angleFirst;
             double anglePrevious;
-            double angleFinal;
 
             Vector3d vectCheck;
             Vector3d vectorY;
             Vector3d vect;
             string panelWidth = "";
-            double miteDor = 0;
+            double halfPillar = 0;
             #endregion
 
             #region чтение базовых точек контура
@@ -426,10 +426,10 @@ namespace EdGraph
             secondPoint = new Point3d(0, 0, 0);
 
             angle = 0; //текущий угол
-            anglePrevious = 0; //угол первого участка
-            angleFinal = 0; //угол предыдущего участка
+            angleFirst = 0; //угол первого участка
+            anglePrevious = 0; //угол предыдущего участка
             panelWidth = "";
-            miteDor = 0;
+            halfPillar = 0;
 
             #region необходимые проверки
             for (int k = 1; k <= regionsAmount; k++)
@@ -454,7 +454,7 @@ namespace EdGraph
                         TypedValue[] appArray = acXrec.Data.AsArray();
 
                         panelWidth = (string)(appArray[2]).Value;
-                        miteDor = Convert.ToDouble((appArray[16]).Value);
+                        halfPillar = Convert.ToDouble((appArray[16]).Value);
                     }
                     tr.Commit();
                 }
@@ -479,9 +479,9 @@ namespace EdGraph
 
                 if (k == 1)
                 {
-                    anglePrevious = angle;
+                    angleFirst = angle;
 
-                    if ((Math.Round(dist % Int32.Parse(panelWidth)) != 0) && (dist % Int32.Parse(panelWidth) < 2 * miteDor + fenceModuleThickness))
+                    if ((Math.Round(dist % Int32.Parse(panelWidth)) != 0) && (dist % Int32.Parse(panelWidth) < 2 * halfPillar + fenceModuleThickness))
                     {
                         AcAp.ShowAlertDialog("Участок 1: длина " +
                                               Math.Round(dist).ToString() + " мм;" + "\n" +
@@ -489,31 +489,31 @@ namespace EdGraph
                                               "Ширина замыкающей панели: " +
                                               Math.Round(dist % Int32.Parse(panelWidth)).ToString() + " мм;" + "\n" +
                                               "Минимально допустимая ширина: " +
-                                              (fenceModuleThickness + 2 * miteDor).ToString() + " мм."
+                                              (fenceModuleThickness + 2 * halfPillar).ToString() + " мм."
                                               );
                     }
                 }
 
                 else if (k == regionsAmount && lastAppStatus == "Замкнуть")
                 {
-                    if ((Math.Abs(angle - angleFinal) > angle1 && Math.Abs(angle - angleFinal) < angle2) ||
-                       (Math.Abs(angle - angleFinal) > (2 * Math.PI - angle2)
-                       && Math.Abs(angle - angleFinal) < (2 * Math.PI - angle1)))
+                    if ((Math.Abs(angle - anglePrevious) > angle1 && Math.Abs(angle - anglePrevious) < angle2) ||
+                       (Math.Abs(angle - anglePrevious) > (2 * Math.PI - angle2)
+                       && Math.Abs(angle - anglePrevious) < (2 * Math.PI - angle1)))
                     {
-                        dist -= (2 * miteDor + fenceModuleThickness);
+                        dist -= (2 * halfPillar + fenceModuleThickness);
                     }
-                    angleFinal = angle;
+                    anglePrevious = angle;
 
-                    angle = anglePrevious;
+                    angle = angleFirst;
 
-                    if ((Math.Abs(angle - angleFinal) > angle1 && Math.Abs(angle - angleFinal) < angle2) ||
-                       (Math.Abs(angle - angleFinal) > (2 * Math.PI - angle2)
-                       && Math.Abs(angle - angleFinal) < (2 * Math.PI - angle1)))
+                    if ((Math.Abs(angle - anglePrevious) > angle1 && Math.Abs(angle - anglePrevious) < angle2) ||
+                       (Math.Abs(angle - anglePrevious) > (2 * Math.PI - angle2)
+                       && Math.Abs(angle - anglePrevious) < (2 * Math.PI - angle1)))
                     {
-                        dist -= (2 * miteDor + fenceModuleThickness);
+                        dist -= (2 * halfPillar + fenceModuleThickness);
                     }
 
-                    if ((Math.Round(dist % Int32.Parse(panelWidth)) != 0) && (dist % Int32.Parse(panelWidth) < 2 * miteDor + fenceModuleThickness))
+                    if ((Math.Round(dist % Int32.Parse(panelWidth)) != 0) && (dist % Int32.Parse(panelWidth) < 2 * halfPillar + fenceModuleThickness))
                     {
                         AcAp.ShowAlertDialog("Участок " + k.ToString() + ": длина " +
                                               Math.Round(dist).ToString() + " мм;" + "\n" +
@@ -521,7 +521,7 @@ namespace EdGraph
                                               "Ширина замыкающей панели: " +
                                               Math.Round(dist % Int32.Parse(panelWidth)).ToString() + " мм;" + "\n" +
                                               "Минимально допустимая ширина: " +
-                                              (fenceModuleThickness + 2 * miteDor).ToString() + " мм."
+                                              (fenceModuleThickness + 2 * halfPillar).ToString() + " мм."
                                               );
                     }
 
@@ -529,15 +529,15 @@ namespace EdGraph
 
                 else
                 {
-                    if ((Math.Abs(angle - angleFinal) > angle1 && Math.Abs(angle - angleFinal) < angle2) ||
-                       (Math.Abs(angle - angleFinal) > (2 * Math.PI - angle2)
-                       && Math.Abs(angle - angleFinal) < (2 * Math.PI - angle1)) ||
-                       (Math.Abs(angle - angleFinal) > (Math.PI / 4) && Math.Abs(angle - angleFinal) < (4.5 * Math.PI / 3))
+                    if ((Math.Abs(angle - anglePrevious) > angle1 && Math.Abs(angle - anglePrevious) < angle2) ||
+                       (Math.Abs(angle - anglePrevious) > (2 * Math.PI - angle2)
+                       && Math.Abs(angle - anglePrevious) < (2 * Math.PI - angle1)) ||
+                       (Math.Abs(angle - anglePrevious) > (Math.PI / 4) && Math.Abs(angle - anglePrevious) < (4.5 * Math.PI / 3))
                        )
                     {
-                        dist -= (2 * miteDor + fenceModuleThickness);
+                        dist -= (2 * halfPillar + fenceModuleThickness);
                     }
-                    if ((Math.Round(dist % Int32.Parse(panelWidth)) != 0) && (dist % Int32.Parse(panelWidth) < 2 * miteDor + fenceModuleThickness))
+                    if ((Math.Round(dist % Int32.Parse(panelWidth)) != 0) && (dist % Int32.Parse(panelWidth) < 2 * halfPillar + fenceModuleThickness))
                     {
                         AcAp.ShowAlertDialog("Участок " + k.ToString() + ": длина " +
                                               Math.Round(dist).ToString() + " мм;" + "\n" +
@@ -545,11 +545,11 @@ namespace EdGraph
                                               "Ширина замыкающей панели: " +
                                               Math.Round(dist % Int32.Parse(panelWidth)).ToString() + " мм;" + "\n" +
                                               "Минимально допустимая ширина: " +
-                                              (fenceModuleThickness + 2 * miteDor).ToString() + " мм."
+                                              (fenceModuleThickness + 2 * halfPillar).ToString() + " мм."
                                               );
                     }
                 }
-                angleFinal = angle;
+                anglePrevious = angle;
             }
             #endregion
         }
