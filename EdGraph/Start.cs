@@ -4,7 +4,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
-using System.Resources;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
@@ -43,47 +42,27 @@ namespace EdGraph
 		public void RunFensysCommand(string application)
         {
 			ResultBuffer rez = null;
-			ResourceManager resManager;
-			resManager = new ResourceManager(typeof(Start));
-			Document acDoc;
-			acDoc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument
-				;
-			Database acCurDb;
-			acCurDb = acDoc.Database
-				;
-			Editor acEd;
-			acEd = acDoc.Editor
-				;
+			Document acDoc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+			Database acCurDb = acDoc.Database;
+			Editor acEd = acDoc.Editor;
 			double fensysScaleDouble = 1.0;
-			Point3d pnt;
-			pnt = new Point3d();
-			int result = 0;
-			string fensysHandle;
-			fensysHandle = "";
-			string fensysScale;
-			fensysScale = "";
-			string fensysType;
-			fensysType = "";
-			string sLayerName;
-			sLayerName = "";
+			Point3d pnt = new Point3d();
+			int isBlock = 0;
+			string fensysAddName = "";
+			string fensysName = "";
+			string lastAppStatus = "";
+			string regionBlockName = "";
 			int regionsNumber = 0;
-			string xDataKey;
-			xDataKey = "";
-			string xDataKey1;
-			xDataKey1 = "";
-			int regionNumber = 0;
+			string xDataKey = "";
+			string xDataKey1 = "";
+			int regionToAdd = 0;
 			int numRegions = 0;
-			Point3d ptStart;
-			ptStart = new Point3d(0.0, 0.0, 0.0);
-			Point3d ptViKPoints;
-			ptViKPoints = new Point3d(0.0, 0.0, 0.0);
-			double angleViK = 0.0;
-			int numBox = 0;
-			var selectionAll = (PromptSelectionResult)null;
+			Point3d ptStart = new Point3d(0.0, 0.0, 0.0);
+			Point3d ptViKPoints = new Point3d(0.0, 0.0, 0.0);
+			double k1SVikToReg = 0.0;
+			int keyFinish = 0;
+			PromptSelectionResult selectionAll = null;
 			int osm = 0;
-			Point3d[] pnts = new Point3d[5];
-			Point3d[] pnts1 = new Point3d[5];
-			Point3d[] pntsViK = new Point3d[5];
 			Matrix3d mUCS = acEd.CurrentUserCoordinateSystem;
             Matrix3d mWCS = mUCS.Inverse();
 
@@ -112,7 +91,7 @@ namespace EdGraph
 			acPtResult = acDoc.Editor.GetPoint(acPtOps);
             pnt = acPtResult.Value;
             pnt = pnt.TransformBy(mUCS);
-            acPtOps.Message = (string)null;
+            acPtOps.Message = null;
 
             if(acPtResult.Status == PromptStatus.Cancel)
             {
@@ -151,21 +130,21 @@ namespace EdGraph
 					var br = ent as BlockReference;
 					if (br != null)
 					{
-						result = 1;
+						isBlock = 1;
 					}					
 				
 					acTrans.Commit();
 				}
 			}
 			
-			if (result != 1)
+			if (isBlock != 1)
 			{
 			    Application.ShowAlertDialog("Выбранный объект не является блоком!");
 				return;
 			}
             else
 			{
-            Utilities.HandlingXData.ReadFensys(selectionAll, ref fensysHandle, ref fensysType, ref regionsNumber, ref fensysScaleDouble, ref fensysScale, ref rez);
+            Utilities.HandlingXData.ReadFensys(selectionAll, ref fensysAddName, ref lastAppStatus, ref regionsNumber, ref fensysScaleDouble, ref fensysName, ref rez);
 
 				string scaleRatio = "";
 
@@ -190,7 +169,7 @@ namespace EdGraph
 					var acLyrTbl1 = acTrans1.GetObject(acCurDb.LayerTableId,
                                 OpenMode.ForRead) as LayerTable;
 
-                    string sLayerName1 = "Text - " + fensysHandle;
+                    string sLayerName1 = "Text - " + fensysAddName;
 
                     if (acLyrTbl1.Has(sLayerName1))
                     {
@@ -291,7 +270,7 @@ namespace EdGraph
 				
 				if (application == "AddF")
 				{
-					AddFens.Start.AddF(osm, fensysHandle, fensysType, regionsNumber, fensysScale, rez, pnt);
+					AddFens.Start.AddF(osm, fensysAddName, lastAppStatus, regionsNumber, fensysName, rez, pnt);
 				}
 				
 				if (regionsNumber == 0) return;
@@ -302,19 +281,19 @@ namespace EdGraph
 												
 				if (application == "EdCo")
 				{
-					EdContStart.EditRegions(fensysHandle, fensysType, regionsNumber, scaleRatio, out numBox);
+					EdContStart.EditRegions(fensysAddName, lastAppStatus, regionsNumber, scaleRatio, out keyFinish);
 					string[] sarrScale = scaleRatio.Split(':');
 					fensysScaleDouble = Convert.ToDouble(sarrScale[0])/Convert.ToDouble(sarrScale[1]);
 				}
 				else if (application == "ViK")
 				{
-					ViK.Start.ViK(fensysHandle, pnt, fensysScaleDouble, ref xDataKey1, ref regionNumber, ref ptStart, ref ptViKPoints, ref angleViK, ref numBox);
-					numRegions = regionNumber - 1;
+					ViK.Start.ViK(fensysAddName, pnt, fensysScaleDouble, ref xDataKey1, ref regionToAdd, ref ptStart, ref ptViKPoints, ref k1SVikToReg, ref keyFinish);
+					numRegions = regionToAdd - 1;
 				}
 
-				if (numBox == 1)
+				if (keyFinish == 1)
 				{
-					Utilities.HandlingXData.WriteFensys(fensysType, fensysHandle, regionsNumber, fensysScaleDouble);
+					Utilities.HandlingXData.WriteFensys(lastAppStatus, fensysAddName, regionsNumber, fensysScaleDouble);
 					return;
 				}
 			
@@ -330,7 +309,7 @@ namespace EdGraph
 					if (application == "ViK" && (counter >= Convert.ToInt32(xDataKey1)-1) && (counter < Convert.ToInt32(xDataKey1)+numRegions))
 					{
 						xDataKey = "Region"+Convert.ToString(Convert.ToInt32(xDataKey1));
-						sLayerName = "Reg"+Convert.ToString(Convert.ToInt32(xDataKey1))+"-"+fensysHandle;
+						regionBlockName = "Reg"+Convert.ToString(Convert.ToInt32(xDataKey1))+"-"+fensysAddName;
 						isVik = 1;
 					}
 					else
@@ -338,19 +317,19 @@ namespace EdGraph
 						if (isVik == 0)
 						{
 							xDataKey = "Region"+Convert.ToString(counter + 1);
-							sLayerName = "Reg"+Convert.ToString(counter + 1)+"-"+fensysHandle;
+							regionBlockName = "Reg"+Convert.ToString(counter + 1)+"-"+fensysAddName;
 						}
 						else if (isVik == 1)
 						{
-							xDataKey = "Region"+Convert.ToString(counter + 2 - regionNumber);
-							sLayerName = "Reg"+Convert.ToString(counter + 2 - regionNumber)+"-"+fensysHandle;
+							xDataKey = "Region"+Convert.ToString(counter + 2 - regionToAdd);
+							regionBlockName = "Reg"+Convert.ToString(counter + 2 - regionToAdd)+"-"+fensysAddName;
 						}
 					}
 				
 					using (Transaction acTrans = acCurDb.TransactionManager.StartTransaction())
 					{
 						var blkTbl = (BlockTable)acTrans.GetObject(acCurDb.BlockTableId, OpenMode.ForRead);						
-						btrTemp = (BlockTableRecord)acTrans.GetObject(blkTbl[sLayerName], OpenMode.ForWrite);
+						btrTemp = (BlockTableRecord)acTrans.GetObject(blkTbl[regionBlockName], OpenMode.ForWrite);
 					
                         rez = btrTemp.GetXDataForApplication(xDataKey);
                         if (rez == null && btrTemp.GetXDataForApplication(xDataKey + "-ViK")!=null)
@@ -360,11 +339,11 @@ namespace EdGraph
 
 						if (rez != null)
 						{
-							if (application == "ViK" && (counter >= Convert.ToInt32(xDataKey1)-1) && (counter < Convert.ToInt32(xDataKey1)+regionNumber-1))
+							if (application == "ViK" && (counter >= Convert.ToInt32(xDataKey1)-1) && (counter < Convert.ToInt32(xDataKey1)+regionToAdd-1))
 							{
-								if (regionNumber == 2)
+								if (regionToAdd == 2)
 								{
-									if (angleViK == 0)
+									if (k1SVikToReg == 0)
 									{
 										if (counter1 == 1)
 										{
@@ -374,7 +353,7 @@ namespace EdGraph
 										}
 										else if (counter1 == 2)
 										{
-											RegionRecordManager.RBToXRec(xDataKey, sLayerName, counter + 1);
+											RegionRecordManager.RBToXRec(xDataKey, regionBlockName, counter + 1);
 											
 											var tpairs1 = rez.AsArray();
 											tempPoint3d[counter] = ptViKPoints;
@@ -386,7 +365,7 @@ namespace EdGraph
 									{
 										if (counter1 == 1)
 										{
-											RegionRecordManager.RBToXRec(xDataKey, sLayerName, counter + 1);
+											RegionRecordManager.RBToXRec(xDataKey, regionBlockName, counter + 1);
 											
 											var tpairs = rez.AsArray();
 											tempPoint3d[counter] = (Point3d)tpairs[20].Value;
@@ -401,11 +380,11 @@ namespace EdGraph
 										counter1 = counter1 + 1;
 									}
 								}
-								if (regionNumber == 3)
+								if (regionToAdd == 3)
 								{
 									if (counter1 == 1)
 									{
-										RegionRecordManager.RBToXRec(xDataKey, sLayerName, counter + 1);
+										RegionRecordManager.RBToXRec(xDataKey, regionBlockName, counter + 1);
 										
 										var tpairs = rez.AsArray();
 										tempPoint3d[counter] = (Point3d)tpairs[20].Value;
@@ -419,7 +398,7 @@ namespace EdGraph
 									}
 									else if (counter1 == 3)
 									{
-										RegionRecordManager.RBToXRec(xDataKey, sLayerName, counter + 1);
+										RegionRecordManager.RBToXRec(xDataKey, regionBlockName, counter + 1);
 										
 										var tpairs3 = rez.AsArray();
 										tempPoint3d[counter] = ptViKPoints;
@@ -430,7 +409,7 @@ namespace EdGraph
 							}
 							else
 							{
-								RegionRecordManager.RBToXRec(xDataKey, sLayerName, counter + 1);
+								RegionRecordManager.RBToXRec(xDataKey, regionBlockName, counter + 1);
 								
 								var tpairs = rez.AsArray();
 								tempPoint3d[counter] = (Point3d)tpairs[20].Value;
@@ -446,12 +425,12 @@ namespace EdGraph
 				while (counter < regionsNumber)
 				{
 					xDataKey = "Region"+Convert.ToString(counter + 1);
-					sLayerName = "Reg"+Convert.ToString(counter + 1)+"-"+fensysHandle;
+					regionBlockName = "Reg"+Convert.ToString(counter + 1)+"-"+fensysAddName;
 					
 					using (Transaction acTrans = acCurDb.TransactionManager.StartTransaction())
 					{
 						var blkTbl = (BlockTable)acTrans.GetObject(acCurDb.BlockTableId, OpenMode.ForRead);						
-						btrTemp = (BlockTableRecord)acTrans.GetObject(blkTbl[sLayerName],OpenMode.ForWrite);
+						btrTemp = (BlockTableRecord)acTrans.GetObject(blkTbl[regionBlockName],OpenMode.ForWrite);
 						
 						ObjectIdCollection blkRefIds = btrTemp.GetBlockReferenceIds(true, true);
 						var acEnt = acTrans.GetObject(blkRefIds[0], OpenMode.ForWrite) as Entity;
@@ -482,7 +461,7 @@ namespace EdGraph
 							counter = counter + 1;								
 						}
 						xRecTemp.Data = rbXRecTemp;
-                        myDict.SetAt(fensysHandle + "-0", xRecTemp);
+                        myDict.SetAt(fensysAddName + "-0", xRecTemp);
                         xrecTrans.AddNewlyCreatedDBObject(xRecTemp, true);
                         xrecTrans.Commit();
                     }
@@ -540,9 +519,9 @@ namespace EdGraph
 							DBDictionary myDict = (DBDictionary)xrecTrans.GetObject(acDoc.Database.NamedObjectsDictionaryId, OpenMode.ForWrite);
 	                        Xrecord xRecTemp = new Xrecord();
 							ResultBuffer rbXRecTemp = new ResultBuffer(
-							        new TypedValue(1, fensysScale),
-							        new TypedValue(1, fensysHandle),
-	                                new TypedValue(1, fensysType),
+							        new TypedValue(1, fensysName),
+							        new TypedValue(1, fensysAddName),
+	                                new TypedValue(1, lastAppStatus),
 							        new TypedValue(1, regionsNumber + numRegions),
 							        new TypedValue(1, acPoly.Handle.ToString()),
 							        new TypedValue(1, fensysScaleDouble));
@@ -653,9 +632,9 @@ namespace EdGraph
             Autodesk.AutoCAD.DatabaseServices.TransactionManager trmgr = acCurDb.TransactionManager;
 			
 			ResultBuffer rbfensysXData = acPoly.GetXDataForApplication("fensysXData");
-			string fhandlexdata = "";
+			string fensysName = "";
 			string xRecName = "";
-			string fensysScale = "";		
+			string lastAppStatus = "";		
 			int regionsnumber = 0;
 			
 			int i = 1;						
@@ -675,9 +654,9 @@ namespace EdGraph
 					{
 						myValues[forsa] = (string)tpairs[forsa].Value;
 					}
-					fhandlexdata = (string)tpairs[0].Value;
+					fensysName = (string)tpairs[0].Value;
 					xRecName = (string)tpairs[1].Value;
-					fensysScale = (string)tpairs[2].Value;
+					lastAppStatus = (string)tpairs[2].Value;
 					regionsnumber = Convert.ToInt16(tpairs[3].Value);
 				}
 				xrecTrans.Commit();
@@ -685,7 +664,7 @@ namespace EdGraph
 			
 			int chregnumber = 0;
 			
-			if (fensysScale == "Замкнуть")
+			if (lastAppStatus == "Замкнуть")
 			{
 				chregnumber = regionsnumber;
 			}
@@ -763,7 +742,7 @@ namespace EdGraph
 
 					i = i + 1;
 					
-					if (i == chregnumber && fensysScale!="Замкнуть")
+					if (i == chregnumber && lastAppStatus!="Замкнуть")
 					{
 
 						acPt3d = acPoly.GetPoint3dAt(i - 1);
@@ -846,7 +825,7 @@ namespace EdGraph
 					xrecTrans.Commit();
 				}
 
-                int p3zj = 0;
+                int vertexRemoved = 0;
                 while (i<=chregnumber1)
                 {
 					if (i != chregnumber1 || pointsNumber0>chregnumber)
@@ -864,12 +843,12 @@ namespace EdGraph
                         {
 							int chregnum2 = chregnumber1 - 1;
 							
-							if(fensysScale != "Замкнуть" && chregnum2 == chregnumber1 - 1)
+							if(lastAppStatus != "Замкнуть" && chregnum2 == chregnumber1 - 1)
 							{
 								RegionRecordManager.XRecReWrite(xRecName+"-"+Convert.ToString(chregnum2-1), xRecName+"-"+Convert.ToString(chregnum2));
 								RegionRecordManager.ChangeRegion(xRecName+"-"+Convert.ToString(chregnum2), chregnum2);
 							}
-							if (fensysScale=="Замкнуть")
+							if (lastAppStatus=="Замкнуть")
 							{
 								RegionRecordManager.XRecReWrite(xRecName+"-"+Convert.ToString(chregnumber), xRecName+"-"+Convert.ToString(pointsNumber0));
 								RegionRecordManager.ChangeRegion(xRecName+"-"+Convert.ToString(pointsNumber0), pointsNumber0);
@@ -894,7 +873,7 @@ namespace EdGraph
 								{
 									if (insident == chregnumber1 - 1)
 									{
-										if (fensysScale != "Замкнуть")
+										if (lastAppStatus != "Замкнуть")
 										{
 											tempPoint[insident] = new Point3d();
 											using (Transaction xrecTrans = trmgr.StartOpenCloseTransaction())
@@ -934,11 +913,11 @@ namespace EdGraph
 
                                 int innercounter = 0;
 								
-								if (pointsNumber0 < chregnumber && p3zj == 0)
+								if (pointsNumber0 < chregnumber && vertexRemoved == 0)
 								{
 									innercounter = chregnumber1 - 1;
 									System.Array.Resize(ref tempPoint, tempPoint.Length - 1);
-									p3zj = 1;
+									vertexRemoved = 1;
 								}
 								else
 								{
@@ -964,7 +943,7 @@ namespace EdGraph
                         }
 
                     }
-                    if (i == chregnumber1 - 1 && p3zj == 1) i = chregnumber1;
+                    if (i == chregnumber1 - 1 && vertexRemoved == 1) i = chregnumber1;
                     i = i + 1;
                 }
 				if (pointsNumber0 > chregnumber)
@@ -1007,13 +986,13 @@ namespace EdGraph
 			
             PromptPointResult acPtResult;
             PromptPointOptions acPtOps = new PromptPointOptions("");
-			var selectionAll = (PromptSelectionResult)null;
+			PromptSelectionResult selectionAll = null;
 			ResultBuffer rez = new ResultBuffer();
 
 			acPtOps.Message = "\nУкажите участок: ";
             acPtResult = acDoc.Editor.GetPoint(acPtOps);
             Point3d pnt = acPtResult.Value;
-            acPtOps.Message = (string)null;
+            acPtOps.Message = null;
 
             if(acPtResult.Status == PromptStatus.Cancel)
             {
