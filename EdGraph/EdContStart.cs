@@ -1,5 +1,4 @@
 using System;
-using System.Resources;
 using System.Windows;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -23,36 +22,34 @@ namespace EdGraph
     {
         public static void EditRegions(string fensysAddName, string lastAppStatus, int regionsAmount, string baseScale0, out int keyFinish)
         {
-            var resourceManager = new ResourceManager(typeof(Start));
             var doc = AcadApp.DocumentManager.MdiActiveDocument;
             var dataBase = doc.Database;
             var editor = doc.Editor;
-            var fensysName = "";
+            var appName = "";
             var refName = "";
             keyFinish = 0;
-            var fensysName2 = "";
-            var groundType = "";
-            var ringType = "";
-            var underFensys = "";
-            var forTechWork = "";
-            var formOfGround = "";
-            var basis = "";
-            var fensysRate = "";
-            var waterCanalR = "";
-            var waterCanalO = "";
+            var regionPanelsWidth = "";
+            var regionPanelsHeight = "";
+            var regionPillarSection = "";
+            var regionWallThickness = "";
+            var regionPillarFasteningType = "";
+            var regionConcreteDepth = "";
+            var regionGuardDiametr = "";
+            var regionPanelName = "";
+            var regionPanelsHeightAE = "";
+            var regionFittingsDiametr = "";
             var regionRbChecked = 0;
             var regionRb1Checked = 0;
             var regionDoChecked = 0;
             var regionDo1Checked = 0;
-            var points15 = new Point3d[5];
-            var points02 = new Point3d[5];
-            var newStartPoint = new Point3d[5];
-            var newEndPoint = new Point3d[5];
-            double panelHeight = 0;
-            double panelWidth = 0;
-            double panelHeightAe = 0;
-            double groundSag = 150;
-            var currentLayer = "p";
+            var ptStart = new Point3d[5];
+            var ptEnd = new Point3d[5];
+            var ptEndToClose = new Point3d[5];
+            double oldAngle = 0;
+            double currentAngle = 0;
+            double angleEndToClose = 0;
+            double halfPillar = 150;
+            var blockPrefix = "p";
             var panelsWidth = "";
             var panelsHeight = "";
             var pillarSection = "";
@@ -66,7 +63,7 @@ namespace EdGraph
             var rb1Checked = 0;
             var doChecked = 0;
             var do1Checked = 0;
-            var notAddStatus = "";
+            var panelName = "";
             var contourOptions = new PromptSelectionOptions();
             contourOptions.MessageForAdding = "\nВыберите участки для редактирования: ";
             var contourSelect = editor.GetSelection(contourOptions);
@@ -87,19 +84,19 @@ namespace EdGraph
                                 if (array.Length > 1 && array[1] == fensysAddName)
                                 {
                                     var t = array[0].Split('g');
-                                    var regType = t[1];
-                                    fensysName = "Region" + regType;
-                                    Utilities.HandlingXData.ReadRegion(fensysName, refName, ref fensysAddName, ref fensysName2,
-                                        ref groundType, ref ringType, ref underFensys, ref forTechWork, ref formOfGround,
-                                        ref basis, ref waterCanalR, ref waterCanalO, ref fensysRate, ref regionRbChecked, ref regionRb1Checked,
-                                        ref regionDoChecked, ref regionDo1Checked, ref groundSag, ref panelHeight, ref panelWidth, ref panelHeightAe,
-                                        ref points15, ref newEndPoint, ref points02);
-                                    var ss = waterCanalO.Split('|');
-                                    waterCanalO = ss[0];
+                                    var regionNumber = t[1];
+                                    appName = "Region" + regionNumber;
+                                    Utilities.HandlingXData.ReadRegion(appName, refName, ref fensysAddName, ref regionPanelsWidth,
+                                        ref regionPanelsHeight, ref regionPillarSection, ref regionWallThickness, ref regionPillarFasteningType, ref regionConcreteDepth,
+                                        ref regionGuardDiametr, ref regionPanelsHeightAE, ref regionFittingsDiametr, ref regionPanelName, ref regionRbChecked, ref regionRb1Checked,
+                                        ref regionDoChecked, ref regionDo1Checked, ref halfPillar, ref oldAngle, ref currentAngle, ref angleEndToClose,
+                                        ref ptStart, ref ptEndToClose, ref ptEnd);
+                                    var ss = regionFittingsDiametr.Split('|');
+                                    regionFittingsDiametr = ss[0];
                                     if (keyForFirstDialog == "Yes")
                                     {
-                                        var panels = new Perimeter.Panels(fensysName2, groundType, ringType, underFensys, forTechWork,
-                                            formOfGround, basis, waterCanalR, waterCanalO, baseScale0, regionRbChecked, regionRb1Checked,
+                                        var panels = new Perimeter.Panels(regionPanelsWidth, regionPanelsHeight, regionPillarSection, regionWallThickness, regionPillarFasteningType,
+                                            regionConcreteDepth, regionGuardDiametr, regionPanelsHeightAE, regionFittingsDiametr, baseScale0, regionRbChecked, regionRb1Checked,
                                             regionDoChecked, regionDo1Checked, 1);
                                         panels.ShowDialog();
                                         baseScale0 = panels.baseScale;
@@ -121,31 +118,27 @@ namespace EdGraph
                                             keyFinish = 1;
                                             return;
                                         }
-                                        var width = Convert.ToInt32(panelsWidth);
-                                        var depth = pillarSection.Split('x')[1];
-                                        var turn = Convert.ToInt32(depth) / 2;
-                                        var widthWithPillar = Convert.ToString(width + turn);
                                         if (rb1Checked == 1 && doChecked == 0)
-                                            notAddStatus = currentLayer + panelsWidth + "SBB";
+                                            panelName = blockPrefix + panelsWidth + "SBB";
                                         else if (rb1Checked == 2 && doChecked == 0)
-                                            notAddStatus = currentLayer + panelsWidth + "PBB";
+                                            panelName = blockPrefix + panelsWidth + "PBB";
                                         else if (doChecked == 1 && do1Checked == 0)
-                                            notAddStatus = currentLayer + panelsWidth + "Down";
+                                            panelName = blockPrefix + panelsWidth + "Down";
                                         else if (rb1Checked == 1 && doChecked == 1)
-                                            notAddStatus = currentLayer + panelsWidth + "SBBDown";
+                                            panelName = blockPrefix + panelsWidth + "SBBDown";
                                         else if (rb1Checked == 2 && doChecked == 1)
-                                            notAddStatus = currentLayer + panelsWidth + "PBBDown";
+                                            panelName = blockPrefix + panelsWidth + "PBBDown";
                                         else
-                                            notAddStatus = currentLayer + panelsWidth;
+                                            panelName = blockPrefix + panelsWidth;
                                         keyForFirstDialog = "No";
                                     }
 
 
                                     var acRegAppTbl = tr.GetObject(dataBase.RegAppTableId, OpenMode.ForRead) as RegAppTable;
-                                    if (!acRegAppTbl.Has(fensysName))
+                                    if (!acRegAppTbl.Has(appName))
                                         using (var regAppTblRec = new RegAppTableRecord())
                                         {
-                                            regAppTblRec.Name = fensysName;
+                                            regAppTblRec.Name = appName;
                                             tr.GetObject(dataBase.RegAppTableId, OpenMode.ForWrite);
                                             acRegAppTbl.Add(regAppTblRec);
                                             tr.AddNewlyCreatedDBObject(regAppTblRec, true);
@@ -153,7 +146,7 @@ namespace EdGraph
 
                                     using (var rb = new ResultBuffer())
                                     {
-                                        rb.Add(new TypedValue(1001, fensysName));
+                                        rb.Add(new TypedValue(1001, appName));
                                         rb.Add(new TypedValue(1000, fensysAddName));
                                         rb.Add(new TypedValue(1000, panelsWidth));
                                         rb.Add(new TypedValue(1000, panelsHeight));
@@ -164,43 +157,43 @@ namespace EdGraph
                                         rb.Add(new TypedValue(1000, guardDiametr));
                                         rb.Add(new TypedValue(1000, panelsHeightAe));
                                         rb.Add(new TypedValue(1000, fittingsDiametr));
-                                        rb.Add(new TypedValue(1000, notAddStatus));
+                                        rb.Add(new TypedValue(1000, panelName));
                                         rb.Add(new TypedValue(1070, rbChecked));
                                         rb.Add(new TypedValue(1070, rb1Checked));
                                         rb.Add(new TypedValue(1070, doChecked));
                                         rb.Add(new TypedValue(1070, do1Checked));
-                                        rb.Add(new TypedValue(1040, groundSag));
-                                        rb.Add(new TypedValue(1040, panelHeight));
-                                        rb.Add(new TypedValue(1040, panelWidth));
-                                        rb.Add(new TypedValue(1040, panelHeightAe));
-                                        rb.Add(new TypedValue(1010, points15[0]));
-                                        rb.Add(new TypedValue(1010, points15[1]));
-                                        rb.Add(new TypedValue(1010, points15[2]));
-                                        rb.Add(new TypedValue(1010, points15[3]));
-                                        rb.Add(new TypedValue(1010, points15[4]));
-                                        rb.Add(new TypedValue(1010, newEndPoint[0]));
-                                        rb.Add(new TypedValue(1010, newEndPoint[1]));
-                                        rb.Add(new TypedValue(1010, newEndPoint[2]));
-                                        rb.Add(new TypedValue(1010, newEndPoint[3]));
-                                        rb.Add(new TypedValue(1010, newEndPoint[4]));
-                                        if (Convert.ToInt32(regType) == regionsAmount && lastAppStatus == "Замкнуть")
+                                        rb.Add(new TypedValue(1040, halfPillar));
+                                        rb.Add(new TypedValue(1040, oldAngle));
+                                        rb.Add(new TypedValue(1040, currentAngle));
+                                        rb.Add(new TypedValue(1040, angleEndToClose));
+                                        rb.Add(new TypedValue(1010, ptStart[0]));
+                                        rb.Add(new TypedValue(1010, ptStart[1]));
+                                        rb.Add(new TypedValue(1010, ptStart[2]));
+                                        rb.Add(new TypedValue(1010, ptStart[3]));
+                                        rb.Add(new TypedValue(1010, ptStart[4]));
+                                        rb.Add(new TypedValue(1010, ptEndToClose[0]));
+                                        rb.Add(new TypedValue(1010, ptEndToClose[1]));
+                                        rb.Add(new TypedValue(1010, ptEndToClose[2]));
+                                        rb.Add(new TypedValue(1010, ptEndToClose[3]));
+                                        rb.Add(new TypedValue(1010, ptEndToClose[4]));
+                                        if (Convert.ToInt32(regionNumber) == regionsAmount && lastAppStatus == "Замкнуть")
                                         {
-                                            rb.Add(new TypedValue(1010, newEndPoint[0]));
-                                            rb.Add(new TypedValue(1010, newEndPoint[1]));
-                                            rb.Add(new TypedValue(1010, newEndPoint[2]));
-                                            rb.Add(new TypedValue(1010, newEndPoint[3]));
-                                            rb.Add(new TypedValue(1010, newEndPoint[4]));
+                                            rb.Add(new TypedValue(1010, ptEndToClose[0]));
+                                            rb.Add(new TypedValue(1010, ptEndToClose[1]));
+                                            rb.Add(new TypedValue(1010, ptEndToClose[2]));
+                                            rb.Add(new TypedValue(1010, ptEndToClose[3]));
+                                            rb.Add(new TypedValue(1010, ptEndToClose[4]));
                                         }
                                         else
                                         {
-                                            rb.Add(new TypedValue(1010, points02[0]));
-                                            rb.Add(new TypedValue(1010, points02[1]));
-                                            rb.Add(new TypedValue(1010, points02[2]));
-                                            rb.Add(new TypedValue(1010, points02[3]));
-                                            rb.Add(new TypedValue(1010, points02[4]));
+                                            rb.Add(new TypedValue(1010, ptEnd[0]));
+                                            rb.Add(new TypedValue(1010, ptEnd[1]));
+                                            rb.Add(new TypedValue(1010, ptEnd[2]));
+                                            rb.Add(new TypedValue(1010, ptEnd[3]));
+                                            rb.Add(new TypedValue(1010, ptEnd[4]));
                                         }
 
-                                        refName = "Reg" + regType + "-" + fensysAddName;
+                                        refName = "Reg" + regionNumber + "-" + fensysAddName;
 
                                         var blockTableAdd = (BlockTable) tr.GetObject(dataBase.BlockTableId, OpenMode.ForRead);
                                         if (blockTableAdd.Has(refName))
