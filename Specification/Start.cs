@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Resources;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -44,7 +43,6 @@ namespace Specification
 
         public static void Spec1(string application)
         {
-            ResourceManager resourceManager = new ResourceManager(typeof(Start));
             //Application.DocumentManager.MdiActiveDocument к активной вкладке autocad
             //doc Database-ссылка на всю базу данных текущего документа
             //ed ссылка на текущие opened document's edito
@@ -52,85 +50,74 @@ namespace Specification
             Database db = doc.Database;
             Editor ed = doc.Editor;
 
-            string fensysHandle = "";
-            string closed = "";
+            string lastAppStatus = "";
+            string fensysAddName = "";
             int regionCount = 0; //Параметр расширенных данных - количество областей
-            string Type = "";
+            string fensysName = "";
             ResultBuffer rBuffer = new ResultBuffer();
 
             int posNumber = 0;
             int firstIndex = 0;
             int s = 1;
             string regionName = "";
-            string regionHandle = "";
+            string regionBlockName = "";
             double factor = 1;
 
-            string str1 = "";
-            string str2 = "";
-            string str3 = "";
-            string str4 = "";
-            string str5 = "";
-            string str6 = "";
-            string str7 = "";
-            string str8 = "";
-            string str9 = "";
-            string str10 = "";
-            int int1 = 0;
-            int int2 = 0;
-            int int3 = 0;
-            int int4 = 0;
-            string str11 = "";
-            Point3d point3d1 = new Point3d();
-            Point3d[] point3d2 = new Point3d[5];
-            Point3d[] point3d3 = new Point3d[5];
-            Point3d[] point3d4 = new Point3d[5];
-            double double1 = 0.0;
-            double double2 = 0.0;
-            double double3 = 0.0;
-            double double4 = 150.0;
-            List<string> stringList1 = new List<string>();
-            List<string> list2 = new List<string>();
-            List<string> list3 = new List<string>();
-            List<string> list4 = new List<string>();
-            List<string> list5 = new List<string>();
-            string[,] tagarray1 = new string[0, 0];
+            string panelsWidth = "";
+            string panelsHeight = "";
+            string pillarSection = "";
+            string wallThickness = "";
+            string pillarFasteningType = "";
+            string concreteDepth = "";
+            string guardDiametr = "";
+            string panelsHeightAE = "";
+            string fittingsDiametr = "";
+            int rbChecked = 0;
+            int rb1Checked = 0;
+            int doChecked = 0;
+            int do1Checked = 0;
+            string panelName = "";
+            Point3d[] ptStart = new Point3d[5];
+            Point3d[] ptEnd = new Point3d[5];
+            Point3d[] ptEndToClose = new Point3d[5];
+            double oldAngle = 0.0;
+            double currentAngle = 0.0;
+            double angleEndToClose = 0.0;
+            double halfPillar = 150.0;
             List<Start.Record> recordList1 = new List<Start.Record>();
             List<Start.Record> recordList2 = new List<Start.Record>();
-            Start.Record record1 = new Start.Record();
-            int int5 = 0;
-            int int6 = 0;
-            int int7 = 0;
-            string resourceString = "";
-            int num5 = 0;
-            Matrix3d coordinateSystem1 = ed.CurrentUserCoordinateSystem;
-            Matrix3d matrix3d1 = coordinateSystem1.Inverse();
+            int pstnEndNumber = 0;
+            string ent2BlockName = "";
+            int isBlock = 0;
+            Matrix3d ucs = ed.CurrentUserCoordinateSystem;
+            Matrix3d ucsInverse = ucs.Inverse();
             PromptNestedEntityResult entityNested;
 
-            string str99 = "";
+            string message = "";
             if (application == "Spec")
             {
-                str99 = "\nУкажите периметр: ";
+                message = "\nУкажите периметр: ";
             }
             else if (application == "Pstn")
             {
-                str99 = "\nУкажите элемент периметра: ";
+                message = "\nУкажите элемент периметра: ";
             }
-            entityNested = ed.GetNestedEntity(str99);
+            entityNested = ed.GetNestedEntity(message);
             // Проверяем, выбран ли объект
             if (entityNested.Status == PromptStatus.Cancel)
                 return;              
             if (application == "Pstn")
             {
-                    pstn.Start.pstnCall(entityNested, ref int6, ref resourceString);                                  
+                    pstn.Start.pstnCall(entityNested, ref pstnEndNumber, ref ent2BlockName);                                  
             }
 
             Point3d pickedPoint1 = entityNested.PickedPoint;
             // выбор объекта секущей рамкой
-            PromptSelectionResult selection = ed.SelectCrossingWindow(new Point3d(pickedPoint1.TransformBy(matrix3d1).X + 10.0, pickedPoint1.TransformBy(matrix3d1).Y + 10.0, 0.0), new Point3d(pickedPoint1.TransformBy(matrix3d1).X - 10.0, pickedPoint1.TransformBy(matrix3d1).Y - 10.0, 0.0));
+            PromptSelectionResult selection = ed.SelectCrossingWindow(new Point3d(pickedPoint1.TransformBy(ucsInverse).X + 10.0, pickedPoint1.TransformBy(ucsInverse).Y + 10.0, 0.0), new Point3d(pickedPoint1.TransformBy(ucsInverse).X - 10.0, pickedPoint1.TransformBy(ucsInverse).Y - 10.0, 0.0));
             // условия по выбору объекта секущей рамкой при неудаче
             for (int temp2 = 2; selection.Status == PromptStatus.Error; ++temp2)
             {
-                selection = ed.SelectCrossingWindow(new Point3d(pickedPoint1.TransformBy(matrix3d1).X + (double)(temp2 * 10), pickedPoint1.TransformBy(matrix3d1).Y + (double)(temp2 * 10), 0.0), new Point3d(pickedPoint1.TransformBy(matrix3d1).X - (double)(temp2 * 10), pickedPoint1.TransformBy(matrix3d1).Y - (double)(temp2 * 10), 0.0));
+                selection = ed.SelectCrossingWindow(new Point3d(pickedPoint1.TransformBy(ucsInverse).X + temp2 * 10, pickedPoint1.TransformBy(ucsInverse).Y + temp2 * 10, 0.0), new Point3d(pickedPoint1.TransformBy(ucsInverse).X - temp2 * 10, pickedPoint1.TransformBy(ucsInverse).Y - temp2 * 10, 0.0));
                 if (temp2 >= 100)
                 {
                     Application.ShowAlertDialog("Не выбран объект!");
@@ -154,12 +141,12 @@ namespace Specification
                     // проверка на Block
                     BlockReference blockReference1 = objectOrig as BlockReference;
                     if (blockReference1 != null)
-                        num5 = 1;
+                        isBlock = 1;
                     transaction1.Commit();
                 }
             }
 
-            if (num5 != 1)
+            if (isBlock != 1)
             {
                 Application.ShowAlertDialog("Выбранный объект не является блоком!");
             }
@@ -170,9 +157,9 @@ namespace Specification
                     Application.ShowAlertDialog("Чертеж не сохранен!\nСохраните чертеж и заново загрузите модуль \"Спецификация\".");
                     return;
                 }
-                Utilities.HandlingXData.ReadFensys(selection, ref closed, ref fensysHandle, ref regionCount, ref factor, ref Type, ref rBuffer);
+                Utilities.HandlingXData.ReadFensys(selection, ref fensysAddName, ref lastAppStatus, ref regionCount, ref factor, ref fensysName, ref rBuffer);
             
-                if (closed == "Расширенные данные отсутствуют") return;
+                if (fensysAddName == "Расширенные данные отсутствуют") return;
                 
                 Point3d[] point3dArray1 = new Point3d[regionCount + 1];
                 Point3d[] point3dArray2 = new Point3d[regionCount + 1];
@@ -181,8 +168,8 @@ namespace Specification
                 while (s <= regionCount)
                 {
                     regionName = "Region" + Convert.ToString(s);
-                    regionHandle = "Reg" + Convert.ToString(s) + "-" + closed;
-                    Utilities.HandlingXData.ReadRegion(regionName, regionHandle, ref closed, ref str2, ref str3, ref str4, ref str5, ref str6, ref str7, ref str8, ref str9, ref str10, ref str11, ref int1, ref int2, ref int3, ref int4, ref double4, ref double1, ref double2, ref double3, ref point3d2, ref point3d4, ref point3d3);
+                    regionBlockName = "Reg" + Convert.ToString(s) + "-" + fensysAddName;
+                    Utilities.HandlingXData.ReadRegion(regionName, regionBlockName, ref fensysAddName, ref panelsWidth, ref panelsHeight, ref pillarSection, ref wallThickness, ref pillarFasteningType, ref concreteDepth, ref guardDiametr, ref panelsHeightAE, ref fittingsDiametr, ref panelName, ref rbChecked, ref rb1Checked, ref doChecked, ref do1Checked, ref halfPillar, ref oldAngle, ref currentAngle, ref angleEndToClose, ref ptStart, ref ptEndToClose, ref ptEnd);
 
                     Transaction transaction2 = db.TransactionManager.StartTransaction();
                     try
@@ -190,25 +177,25 @@ namespace Specification
                         BlockTable blockTable2 = (BlockTable)transaction2.GetObject(db.BlockTableId, OpenMode.ForRead);
                         BlockTableRecord blockTableRecord1 = (BlockTableRecord)transaction2.GetObject(blockTable2[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
                         LayerTable layerTable = transaction2.GetObject(db.LayerTableId, OpenMode.ForRead) as LayerTable;
-                        string name1 = "Text - " + closed;
+                        string name1 = "Text - " + fensysAddName;
                         if (!layerTable.Has(name1))
                         {
                             using (LayerTableRecord layerTableRecord = new LayerTableRecord())
                             {
-                                layerTableRecord.Color = Color.FromColorIndex(ColorMethod.ByAci, (short)1);
+                                layerTableRecord.Color = Color.FromColorIndex(ColorMethod.ByAci, 1);
                                 layerTableRecord.Name = name1;
                                 transaction2.GetObject(db.LayerTableId, OpenMode.ForWrite);
                                 layerTable.Add(layerTableRecord);
-                                transaction2.AddNewlyCreatedDBObject((DBObject)layerTableRecord, true);
+                                transaction2.AddNewlyCreatedDBObject(layerTableRecord, true);
                             }
                             num6 = 1;
                         }
                         if (s == 1)
                         {
-                            point3dArray1[s - 1] = point3d2[0];
-                            point3dArray2[s - 1] = point3d2[0];
-                            point3dArray1[s] = point3d3[0];
-                            point3dArray2[s] = new Point3d(point3d2[0].X + (point3d3[0].X - point3d2[0].X) / factor, point3d2[0].Y + (point3d3[0].Y - point3d2[0].Y) / factor, point3d2[0].Z + (point3d3[0].Z - point3d2[0].Z) / factor);
+                            point3dArray1[s - 1] = ptStart[0];
+                            point3dArray2[s - 1] = ptStart[0];
+                            point3dArray1[s] = ptEnd[0];
+                            point3dArray2[s] = new Point3d(ptStart[0].X + (ptEnd[0].X - ptStart[0].X) / factor, ptStart[0].Y + (ptEnd[0].Y - ptStart[0].Y) / factor, ptStart[0].Z + (ptEnd[0].Z - ptStart[0].Z) / factor);
                             if (num6 == 1)
                             {
                                 DBText dbText1 = new DBText
@@ -218,8 +205,8 @@ namespace Specification
                                     Position = point3dArray1[s - 1]
                                 };
                                 dbText1.Layer = name1;
-                                blockTableRecord1.AppendEntity((Entity)dbText1);
-                                transaction2.AddNewlyCreatedDBObject((DBObject)dbText1, true);
+                                blockTableRecord1.AppendEntity(dbText1);
+                                transaction2.AddNewlyCreatedDBObject(dbText1, true);
                                 DBText dbText2 = new DBText
                                 {
                                     Height = 200.0 * factor,
@@ -227,19 +214,19 @@ namespace Specification
                                     Position = point3dArray1[s]
                                 };
                                 dbText2.Layer = name1;
-                                blockTableRecord1.AppendEntity((Entity)dbText2);
-                                transaction2.AddNewlyCreatedDBObject((DBObject)dbText2, true);
+                                blockTableRecord1.AppendEntity(dbText2);
+                                transaction2.AddNewlyCreatedDBObject(dbText2, true);
                             }
                         }
-                        else if (s == regionCount && fensysHandle == "Замкнуть")
+                        else if (s == regionCount && lastAppStatus == "Замкнуть")
                         {
                             point3dArray1[s] = point3dArray1[0];
                             point3dArray2[s] = point3dArray2[0];
                         }
                         else
                         {
-                            point3dArray1[s] = point3d3[0];
-                            point3dArray2[s] = new Point3d(point3dArray1[0].X + (point3d3[0].X - point3dArray1[0].X) / factor, point3dArray1[0].Y + (point3d3[0].Y - point3dArray1[0].Y) / factor, point3dArray1[0].Z + (point3d3[0].Z - point3dArray1[0].Z) / factor);
+                            point3dArray1[s] = ptEnd[0];
+                            point3dArray2[s] = new Point3d(point3dArray1[0].X + (ptEnd[0].X - point3dArray1[0].X) / factor, point3dArray1[0].Y + (ptEnd[0].Y - point3dArray1[0].Y) / factor, point3dArray1[0].Z + (ptEnd[0].Z - point3dArray1[0].Z) / factor);
                             if (num6 == 1)
                             {
                                 DBText dbText = new DBText
@@ -249,8 +236,8 @@ namespace Specification
                                     Position = point3dArray1[s]
                                 };
                                 dbText.Layer = name1;
-                                blockTableRecord1.AppendEntity((Entity)dbText);
-                                transaction2.AddNewlyCreatedDBObject((DBObject)dbText, true);
+                                blockTableRecord1.AppendEntity(dbText);
+                                transaction2.AddNewlyCreatedDBObject(dbText, true);
                             }
                         }
                         transaction2.Commit();
@@ -263,53 +250,53 @@ namespace Specification
                     ++s;
                 }
 
-                int num8 = 0;
-                int num9 = 0;
-                int num10 = 0;
+                int lastVertex = 0;
+                int firstVertex = 0;
+                int regionsInSegment = 0;
                 if (application == "Spec")
                 {
                     PromptIntegerOptions promptIntegerOptions = new PromptIntegerOptions("\n Введите номер начальной вершины:");                   
                     promptIntegerOptions.DefaultValue = 0;
                     PromptIntegerResult promptIntegerResult = doc.Editor.GetInteger(promptIntegerOptions);
-                    num9 = promptIntegerResult.Value;
-                    if (num9 == 0)
+                    firstVertex = promptIntegerResult.Value;
+                    if (firstVertex == 0)
                     {
-                        num9 = 1; num8 = regionCount + 1;
-                        num10 = num8 - num9;
+                        firstVertex = 1; lastVertex = regionCount + 1;
+                        regionsInSegment = lastVertex - firstVertex;
                     }
                     else
                     {
                         promptIntegerOptions = new PromptIntegerOptions("\n Введите номер конечной вершины:");
                         promptIntegerResult = doc.Editor.GetInteger(promptIntegerOptions);
-                        num8 = promptIntegerResult.Value;
-                        if (num8 == 1)
+                        lastVertex = promptIntegerResult.Value;
+                        if (lastVertex == 1)
                         {
-                            num8 = regionCount + 1; num10 = num8 - num9;
+                            lastVertex = regionCount + 1; regionsInSegment = lastVertex - firstVertex;
                         }
                         else
                         {
-                            num10 = num8 - num9;
+                            regionsInSegment = lastVertex - firstVertex;
                         }
                     }
                 }
-                specUtils.ArrayMaker(regionCount, 1, regionCount + 1, regionCount, closed, point3dArray1, application, factor, out recordList1, out firstIndex);
+                specUtils.ArrayMaker(regionCount, 1, regionCount + 1, regionCount, fensysAddName, point3dArray1, application, factor, out recordList1, out firstIndex);
 
                 if (application == "Spec")
                 {
-                    specUtils.ArrayMaker(regionCount, num9, num8, num10, closed, point3dArray1, application, factor, out recordList2, out firstIndex);
+                    specUtils.ArrayMaker(regionCount, firstVertex, lastVertex, regionsInSegment, fensysAddName, point3dArray1, application, factor, out recordList2, out firstIndex);
                 }
                 else if (application == "Pstn")
                 {                
-                    specUtils.ArrayMaker(1, int6 - 1, int6, 1, closed, point3dArray1, application + Convert.ToString(firstIndex), factor, out recordList2, out firstIndex);
+                    specUtils.ArrayMaker(1, pstnEndNumber - 1, pstnEndNumber, 1, fensysAddName, point3dArray1, application + Convert.ToString(firstIndex), factor, out recordList2, out firstIndex);
                     posNumber = 0; string s3 = "";
                     while (posNumber < recordList2.Count)  
                     {
                         string[] s1 = recordList2[posNumber].name.Split('|');string[] s2 = s1[0].Split(' ');
-                        if (resourceString == "pillar300")
+                        if (ent2BlockName == "pillar300")
                         {
                             s3 = "Столб";
                         }
-                        else if (resourceString.Contains("ViK"))
+                        else if (ent2BlockName.Contains("ViK"))
                         {
                             s3 = "ВиК";                            
                         } else
@@ -347,7 +334,7 @@ namespace Specification
                                 pointResult = doc.Editor.GetPoint(pointOptions);
                                 //точка на которую указал пользователь (база позиции)
                                 Point3d basePositionPoint = pointResult.Value;                                
-                                basePositionPoint = basePositionPoint.TransformBy(coordinateSystem1);
+                                basePositionPoint = basePositionPoint.TransformBy(ucs);
                                 // reset prompt message
                                 pointOptions.Message = null;                                
                                 double num13 = 0.0;double num14 = 0.0;
@@ -365,7 +352,7 @@ namespace Specification
                                     BlockTable btTT = (BlockTable)transacQQ.GetObject(db.BlockTableId, OpenMode.ForRead);
                                     BlockTableRecord btrTT = (BlockTableRecord)transacQQ.GetObject(btTT[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
                                     LayerTable ltTT = transacQQ.GetObject(db.LayerTableId, OpenMode.ForRead) as LayerTable;
-                                    string layerNameTT = "Positions - " + closed;
+                                    string layerNameTT = "Positions - " + fensysAddName;
                                     if (!ltTT.Has(layerNameTT))
                                     {
                                         using (LayerTableRecord ltrTT = new LayerTableRecord())
@@ -411,7 +398,7 @@ namespace Specification
                                             brQQ.ScaleFactors = new Scale3d(factor, factor, 1.0);
                                             brQQ.Layer = layerNameTT;
                                             btrTT.AppendEntity(brQQ);
-                                            transacQQ.AddNewlyCreatedDBObject((DBObject)brQQ, true);
+                                            transacQQ.AddNewlyCreatedDBObject(brQQ, true);
                                         }
                                         else 
                                         {
@@ -433,7 +420,7 @@ namespace Specification
                                             brQQ.ScaleFactors = new Scale3d(factor, factor, 1.0);
                                             brQQ.Layer = layerNameTT;
                                             btrTT.AppendEntity(brQQ);
-                                            transacQQ.AddNewlyCreatedDBObject((DBObject)brQQ, true);
+                                            transacQQ.AddNewlyCreatedDBObject(brQQ, true);
                                         }
                                     }                                   
                                     transacQQ.Commit();
@@ -444,7 +431,7 @@ namespace Specification
                         posNumber++;
                     }
 
-                    Utilities.HandlingXData.WriteFensys(fensysHandle, closed, regionCount, factor);
+                    Utilities.HandlingXData.WriteFensys(lastAppStatus, fensysAddName, regionCount, factor);
                     return;
                 }                
 
@@ -486,7 +473,7 @@ namespace Specification
                 cell1.CellStyle = cellStyle11;
                 int t = 0;
                 int num11 = 0;
-                if (fensysHandle == "Замкнуть")
+                if (lastAppStatus == "Замкнуть")
                 {
                     num11 = regionCount;
                 }
@@ -498,37 +485,37 @@ namespace Specification
                 {
                     IRow row12 = ws1.CreateRow(t + 4);
                     ICell cell2 = row12.CreateCell(0);
-                    cell2.SetCellValue((double)(t + 1));
+                    cell2.SetCellValue(t + 1);
                     cell2.CellStyle = cellStyle12;
                     cell2 = row12.CreateCell(1);
-                    cell2.SetCellValue((double)Convert.ToInt32(point3dArray2[t].X));
+                    cell2.SetCellValue(Convert.ToInt32(point3dArray2[t].X));
                     cell2.CellStyle = cellStyle12;
                     cell2 = row12.CreateCell(2);
-                    cell2.SetCellValue((double)Convert.ToInt32(point3dArray2[t].Y));
+                    cell2.SetCellValue(Convert.ToInt32(point3dArray2[t].Y));
                     cell2.CellStyle = cellStyle12;
                     ++t;
 
                 }
-                string path1 = Path.Combine(pathToDWG, $"КоординатыВершин-{closed}.xlsx");
+                string path1 = Path.Combine(pathToDWG, $"КоординатыВершин-{fensysAddName}.xlsx");
                 if (!File.Exists(path1)) { File.Delete(path1); }
                 try
                 {
                     using (FileStream fileData1 = new FileStream(path1, FileMode.Create, FileAccess.Write))
                     {
-                        workbook1.Write((Stream)fileData1);
+                        workbook1.Write(fileData1);
                     }
                 }
                 catch (IOException)
                 {
                     Application.ShowAlertDialog("Ошибка: не закрыт файл координат вершин!\nЗакройте файл и повторите операцию.");
-                    Utilities.HandlingXData.WriteFensys(fensysHandle, closed, regionCount, factor);
+                    Utilities.HandlingXData.WriteFensys(lastAppStatus, fensysAddName, regionCount, factor);
                     return;
                 }
 
                 //================
                 // Спецификация
                 //================
-                string path2 = Path.Combine(pathToDWG, $"Спецификация-{closed}.xlsx");               
+                string path2 = Path.Combine(pathToDWG, $"Спецификация-{fensysAddName}.xlsx");               
 
                 XSSFWorkbook workbook2;
 
@@ -546,7 +533,7 @@ namespace Specification
                     catch (IOException)
                     {                        
                         Application.ShowAlertDialog("Ошибка: не закрыт файл спецификации!\nЗакройте файл и повторите операцию.");                        
-                        Utilities.HandlingXData.WriteFensys(fensysHandle, closed, regionCount, factor);
+                        Utilities.HandlingXData.WriteFensys(lastAppStatus, fensysAddName, regionCount, factor);
                         return;
                     }
                 }
@@ -556,8 +543,8 @@ namespace Specification
                 }
 
                 XSSFSheet ws2 = new XSSFSheet();
-                if (workbook2.GetSheet("Сегмент " + num9.ToString() + "-" + num8.ToString()) != null) workbook2.RemoveSheetAt(workbook2.GetSheetIndex("Сегмент " + num9.ToString() + "-" + num8.ToString()));
-                ws2 = (XSSFSheet)workbook2.CreateSheet("Сегмент " + num9.ToString() + "-" + num8.ToString());
+                if (workbook2.GetSheet("Сегмент " + firstVertex.ToString() + "-" + lastVertex.ToString()) != null) workbook2.RemoveSheetAt(workbook2.GetSheetIndex("Сегмент " + firstVertex.ToString() + "-" + lastVertex.ToString()));
+                ws2 = (XSSFSheet)workbook2.CreateSheet("Сегмент " + firstVertex.ToString() + "-" + lastVertex.ToString());
 
 
                 //Жирный шрифт
@@ -594,7 +581,7 @@ namespace Specification
                 
                 row21 = ws2.CreateRow(3);
                 cell21 = row21.CreateCell(0);
-                cell21.SetCellValue("Сегмент от точки " + num9.ToString() + " до точки " + num8.ToString()); // вывод "Сегмент от точки 1 до точки 48"
+                cell21.SetCellValue("Сегмент от точки " + firstVertex.ToString() + " до точки " + lastVertex.ToString()); // вывод "Сегмент от точки 1 до точки 48"
             
                 row21 = ws2.CreateRow(4);
                 cell21 = row21.CreateCell(0);
@@ -632,7 +619,7 @@ namespace Specification
                         //filling pos column ячейки с номерами позиций одного столбца
                         cell21 = row21.CreateCell(0);
                         specUtils.posFinder(strArray1[0], recordList1, out firstIndex);
-                        cell21.SetCellValue((double)firstIndex);
+                        cell21.SetCellValue(firstIndex);
                         cell21.CellStyle = cellStyle24;
 
                         //filling name column ячейки с именами элементов
@@ -643,7 +630,7 @@ namespace Specification
 
                         // filing amount
                         cell21 = row21.CreateCell(2);
-                        cell21.SetCellValue((double)Convert.ToInt16(strArray1[1]));
+                        cell21.SetCellValue(Convert.ToInt16(strArray1[1]));
                         cell21.CellStyle = cellStyle24;
                     }
                     if (strArray1[2] != "0")
@@ -653,7 +640,7 @@ namespace Specification
                         //filling pos column
                         cell21 = row21.CreateCell(0);
                         specUtils.posFinder(strArray1[0], recordList1, out firstIndex);
-                        cell21.SetCellValue((double)firstIndex);
+                        cell21.SetCellValue(firstIndex);
                         cell21.CellStyle = cellStyle24;
 
                         //filling name column
@@ -664,7 +651,7 @@ namespace Specification
 
                         //filling amount column
                         cell21 = row21.CreateCell(2);
-                        cell21.SetCellValue((double)Convert.ToInt16(strArray1[2]));
+                        cell21.SetCellValue(Convert.ToInt16(strArray1[2]));
                         cell21.CellStyle = cellStyle24;
                         //filling shorteded column
                         cell21 = row21.CreateCell(3);
@@ -678,7 +665,7 @@ namespace Specification
                 }
                 using (FileStream fileData2 = new FileStream(path2, FileMode.Create, FileAccess.Write))
                 {
-                    workbook2.Write((Stream)fileData2);
+                    workbook2.Write(fileData2);
                     DialogResult result = MessageBox.Show( "Файл спецификации сгенерирован. \nОткрыть файл?", "", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     if (result == DialogResult.Yes)
                     {
@@ -686,7 +673,7 @@ namespace Specification
                     }
                 }
 
-                Utilities.HandlingXData.WriteFensys(fensysHandle, closed, regionCount, factor);
+                Utilities.HandlingXData.WriteFensys(lastAppStatus, fensysAddName, regionCount, factor);
             }
         }
 
