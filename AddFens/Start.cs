@@ -54,30 +54,30 @@ namespace AddFens
 
             ResultBuffer fensysRB = null;
 
-            string fensysType = "";
-            string fensysObstrGroup = "";
-            string fensysDesignation = "";
-            string fensysTechDesignation = "";
-            string fensysCrossObstr = "";
-            string fensysOrder = "";
-            string fensysExtra1 = "";
-            string fensysExtra2 = "";
-            string fensysExtra3 = "";
-            int fensysSysStatus = 0;
-            int fensysRelrFenceA = 0;
-            int fensysRelrFenceH = 0;
-            int fensysHabitant = 0;
-            string fensysRegName = "";
+            string panelsWidth = "";
+            string panelsHeight = "";
+            string pillarSection = "";
+            string wallThickness = "";
+            string pillarFasteningType = "";
+            string concreteDepth = "";
+            string guardDiametr = "";
+            string panelsHeightAE = "";
+            string fittingsDiametr = "";
+            int rbChecked = 0;
+            int rb1Checked = 0;
+            int doChecked = 0;
+            int do1Checked = 0;
+            string panelName = "";
 
             Point3d[] Ptstart = new Point3d[5];
-            Point3d[] Ptend = new Point3d[5];
-            Point3d[] Ptstart1 = new Point3d[5];
+            Point3d[] ptEnd = new Point3d[5];
+            Point3d[] ptEndToClose = new Point3d[5];
 
-            double fensysArea = 0;
-            double fensysAngle = 0;
-            double fensysAngleOther = 0;
-            double fensysCirclArea = 0;
-            double fensysScale = 150;
+            double oldAngle = 0;
+            double currentAngle = 0;
+            double currentAngleOther = 0;
+            double angleEndToClose = 0;
+            double halfPillar = 150;
             double fensysHeigh = 70;
 
             fensysAddNameOld = fensysAddName;
@@ -104,20 +104,20 @@ namespace AddFens
                 fensysRegNameOld1 = "Reg" + System.Convert.ToString(i + 1) + "-" + fensysAddNameOld;
 
                 HandlingXData.ReadRegion(fensysRegNameOld, fensysRegNameOld1,
-                                    ref fensysAddName, ref fensysType, ref fensysObstrGroup, ref fensysDesignation, ref fensysTechDesignation, ref fensysCrossObstr,
-                                    ref fensysOrder, ref fensysExtra1, ref fensysExtra2, ref fensysExtra3, ref fensysRegName,
-                                    ref fensysSysStatus, ref fensysRelrFenceA, ref fensysRelrFenceH, ref fensysHabitant,
-                                    ref fensysScale, ref fensysArea, ref fensysAngle, ref fensysCirclArea,
-                                    ref Ptstart, ref Ptstart1, ref Ptend);
+                                    ref fensysAddName, ref panelsWidth, ref panelsHeight, ref pillarSection, ref wallThickness, ref pillarFasteningType,
+                                    ref concreteDepth, ref guardDiametr, ref panelsHeightAE, ref fittingsDiametr, ref panelName,
+                                    ref rbChecked, ref rb1Checked, ref doChecked, ref do1Checked,
+                                    ref halfPillar, ref oldAngle, ref currentAngle, ref angleEndToClose,
+                                    ref Ptstart, ref ptEndToClose, ref ptEnd);
 
                 if (i == 0)
                 {
                     Ptreg[i] = Ptstart[0];
-                    Ptreg[i + 1] = Ptend[0];
+                    Ptreg[i + 1] = ptEnd[0];
                 }
                 else
                 {
-                    Ptreg[i + 1] = Ptend[0];
+                    Ptreg[i + 1] = ptEnd[0];
                 }
             }
 
@@ -223,11 +223,11 @@ namespace AddFens
                 fensysRegNameOld1 = "Reg" + fensysOtherIndex + "-" + fensysNameNew;
 
                 HandlingXData.ReadRegion(fensysRegNameOld, fensysRegNameOld1,
-                                    ref fensysNameNew, ref fensysType, ref fensysObstrGroup, ref fensysDesignation, ref fensysTechDesignation, ref fensysCrossObstr,
-                                    ref fensysOrder, ref fensysExtra1, ref fensysExtra2, ref fensysExtra3, ref fensysRegName,
-                                    ref fensysSysStatus, ref fensysRelrFenceA, ref fensysRelrFenceH, ref fensysHabitant,
-                                    ref fensysScale, ref fensysArea, ref fensysAngleOther, ref fensysCirclArea,
-                                    ref Ptstart, ref Ptstart1, ref Ptend);
+                                    ref fensysNameNew, ref panelsWidth, ref panelsHeight, ref pillarSection, ref wallThickness, ref pillarFasteningType,
+                                    ref concreteDepth, ref guardDiametr, ref panelsHeightAE, ref fittingsDiametr, ref panelName,
+                                    ref rbChecked, ref rb1Checked, ref doChecked, ref do1Checked,
+                                    ref halfPillar, ref oldAngle, ref currentAngleOther, ref angleEndToClose,
+                                    ref Ptstart, ref ptEndToClose, ref ptEnd);
             }
             else
             {
@@ -263,13 +263,13 @@ namespace AddFens
 
             double ang2 = 0;
 
-            if ((ang1 - fensysAngleOther) < 0 || ((ang1 - fensysAngleOther) > Math.PI))
+            if ((ang1 - currentAngleOther) < 0 || ((ang1 - currentAngleOther) > Math.PI))
             {
-                ang2 = fensysAngleOther - Math.PI / 2;
+                ang2 = currentAngleOther - Math.PI / 2;
             }
             else
             {
-                ang2 = fensysAngleOther + Math.PI / 2;
+                ang2 = currentAngleOther + Math.PI / 2;
             }
 
 
@@ -297,25 +297,25 @@ namespace AddFens
                 fensysRegNameOld1 = "Reg" + System.Convert.ToString(i + 1) + "-" + fensysAddNameOld;
 
                 HandlingXData.ReadRegion(fensysRegNameOld, fensysRegNameOld1,
-                                    ref fensysAddName, ref fensysType, ref fensysObstrGroup, ref fensysDesignation, ref fensysTechDesignation, ref fensysCrossObstr,
-                                    ref fensysOrder, ref fensysExtra1, ref fensysExtra2, ref fensysExtra3, ref fensysRegName,
-                                    ref fensysSysStatus, ref fensysRelrFenceA, ref fensysRelrFenceH, ref fensysHabitant,
-                                    ref fensysScale, ref fensysArea, ref fensysAngle, ref fensysCirclArea,
-                                    ref Ptstart, ref Ptstart1, ref Ptend);
+                                    ref fensysAddName, ref panelsWidth, ref panelsHeight, ref pillarSection, ref wallThickness, ref pillarFasteningType,
+                                    ref concreteDepth, ref guardDiametr, ref panelsHeightAE, ref fittingsDiametr, ref panelName,
+                                    ref rbChecked, ref rb1Checked, ref doChecked, ref do1Checked,
+                                    ref halfPillar, ref oldAngle, ref currentAngle, ref angleEndToClose,
+                                    ref Ptstart, ref ptEndToClose, ref ptEnd);
 
                 if (i == 0)
                 {
                     Ptstart[0] = Ptreg[i];
-                    Ptend[0] = Ptreg[i + 1];
+                    ptEnd[0] = Ptreg[i + 1];
                 }
                 else
                 {
-                    Ptend[0] = Ptreg[i + 1];
+                    ptEnd[0] = Ptreg[i + 1];
                 }
                 // Атрибуты границ по регионам
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
-                    if ((fensysObstrGroup == "BARS") || (fensysObstrGroup == "FENCE"))
+                    if ((panelsHeight == "BARS") || (panelsHeight == "FENCE"))
                     {
                         fensysRegNameOld = "Region" + System.Convert.ToString(i + 1) + "-ViK";
                     }
@@ -344,50 +344,50 @@ namespace AddFens
                     {
                         rb.Add(new TypedValue(1001, fensysRegNameOld));
                         rb.Add(new TypedValue(1000, fensysAddName));
-                        rb.Add(new TypedValue(1000, fensysType));
-                        rb.Add(new TypedValue(1000, fensysObstrGroup));
-                        rb.Add(new TypedValue(1000, fensysDesignation));
-                        rb.Add(new TypedValue(1000, fensysTechDesignation));
-                        rb.Add(new TypedValue(1000, fensysCrossObstr));
-                        rb.Add(new TypedValue(1000, fensysOrder));
-                        rb.Add(new TypedValue(1000, fensysExtra1));
-                        rb.Add(new TypedValue(1000, fensysExtra2));
-                        rb.Add(new TypedValue(1000, fensysExtra3));
-                        rb.Add(new TypedValue(1000, fensysRegName));
-                        rb.Add(new TypedValue(1070, fensysSysStatus));
-                        rb.Add(new TypedValue(1070, fensysRelrFenceA));
-                        rb.Add(new TypedValue(1070, fensysRelrFenceH));
-                        rb.Add(new TypedValue(1070, fensysHabitant));
-                        rb.Add(new TypedValue(1040, fensysScale));
-                        rb.Add(new TypedValue(1040, fensysArea));
-                        rb.Add(new TypedValue(1040, fensysAngle));
-                        rb.Add(new TypedValue(1040, fensysCirclArea));
+                        rb.Add(new TypedValue(1000, panelsWidth));
+                        rb.Add(new TypedValue(1000, panelsHeight));
+                        rb.Add(new TypedValue(1000, pillarSection));
+                        rb.Add(new TypedValue(1000, wallThickness));
+                        rb.Add(new TypedValue(1000, pillarFasteningType));
+                        rb.Add(new TypedValue(1000, concreteDepth));
+                        rb.Add(new TypedValue(1000, guardDiametr));
+                        rb.Add(new TypedValue(1000, panelsHeightAE));
+                        rb.Add(new TypedValue(1000, fittingsDiametr));
+                        rb.Add(new TypedValue(1000, panelName));
+                        rb.Add(new TypedValue(1070, rbChecked));
+                        rb.Add(new TypedValue(1070, rb1Checked));
+                        rb.Add(new TypedValue(1070, doChecked));
+                        rb.Add(new TypedValue(1070, do1Checked));
+                        rb.Add(new TypedValue(1040, halfPillar));
+                        rb.Add(new TypedValue(1040, oldAngle));
+                        rb.Add(new TypedValue(1040, currentAngle));
+                        rb.Add(new TypedValue(1040, angleEndToClose));
                         rb.Add(new TypedValue(1010, Ptstart[0]));
                         rb.Add(new TypedValue(1010, Ptstart[1]));
                         rb.Add(new TypedValue(1010, Ptstart[2]));
                         rb.Add(new TypedValue(1010, Ptstart[3]));
                         rb.Add(new TypedValue(1010, Ptstart[4]));
-                        rb.Add(new TypedValue(1010, Ptstart1[0]));
-                        rb.Add(new TypedValue(1010, Ptstart1[1]));
-                        rb.Add(new TypedValue(1010, Ptstart1[2]));
-                        rb.Add(new TypedValue(1010, Ptstart1[3]));
-                        rb.Add(new TypedValue(1010, Ptstart1[4]));
+                        rb.Add(new TypedValue(1010, ptEndToClose[0]));
+                        rb.Add(new TypedValue(1010, ptEndToClose[1]));
+                        rb.Add(new TypedValue(1010, ptEndToClose[2]));
+                        rb.Add(new TypedValue(1010, ptEndToClose[3]));
+                        rb.Add(new TypedValue(1010, ptEndToClose[4]));
 
                         if (fensysAppStat2 == "Замкнуть")
                         {
-                            rb.Add(new TypedValue(1010, Ptstart1[0]));
-                            rb.Add(new TypedValue(1010, Ptstart1[1]));
-                            rb.Add(new TypedValue(1010, Ptstart1[2]));
-                            rb.Add(new TypedValue(1010, Ptstart1[3]));
-                            rb.Add(new TypedValue(1010, Ptstart1[4]));
+                            rb.Add(new TypedValue(1010, ptEndToClose[0]));
+                            rb.Add(new TypedValue(1010, ptEndToClose[1]));
+                            rb.Add(new TypedValue(1010, ptEndToClose[2]));
+                            rb.Add(new TypedValue(1010, ptEndToClose[3]));
+                            rb.Add(new TypedValue(1010, ptEndToClose[4]));
                         }
                         else
                         {
-                            rb.Add(new TypedValue(1010, Ptend[0]));
-                            rb.Add(new TypedValue(1010, Ptend[1]));
-                            rb.Add(new TypedValue(1010, Ptend[2]));
-                            rb.Add(new TypedValue(1010, Ptend[3]));
-                            rb.Add(new TypedValue(1010, Ptend[4]));
+                            rb.Add(new TypedValue(1010, ptEnd[0]));
+                            rb.Add(new TypedValue(1010, ptEnd[1]));
+                            rb.Add(new TypedValue(1010, ptEnd[2]));
+                            rb.Add(new TypedValue(1010, ptEnd[3]));
+                            rb.Add(new TypedValue(1010, ptEnd[4]));
                         }
                         fensysRegNameOld1 = "Reg" + System.Convert.ToString(i + 1) + "-" + fensysAddName;
 
