@@ -32,7 +32,7 @@ namespace Utilities
                 btr.Name = "FENSYS-" + fensysAddName;  // задаем блоку имя FENSYS + регион
                 btr.Origin = new Point3d(00, 00, 00); // задаем точку вставки для блока
 
-                ObjectId ableFENSYSables = bt.Add(btr);  // добавляем блок в таблицу
+                ObjectId fensysBlockId = bt.Add(btr);  // добавляем блок в таблицу
                 tr.AddNewlyCreatedDBObject(btr, true); // добавляем блок в дравоч транзакцию
 
                 ObjectIdCollection acObjIdColl = new ObjectIdCollection(); // создаем и заполняем массив из блоконв участков для записи в блок FENSYS-
@@ -48,9 +48,9 @@ namespace Utilities
 
                 IdMapping iMap = new IdMapping();
 
-                acCurDb.DeepCloneObjects(acObjIdColl, ableFENSYSables, iMap, false);  // копируем блоки из acObjIdColl в FENSYS-
+                acCurDb.DeepCloneObjects(acObjIdColl, fensysBlockId, iMap, false);  // копируем блоки из acObjIdColl в FENSYS-
 
-                using (BlockReference br = new BlockReference(new Point3d(0, 0, 0), ableFENSYSables))  // создаем блок по точке вставки 0,0,0
+                using (BlockReference br = new BlockReference(new Point3d(0, 0, 0), fensysBlockId))  // создаем блок по точке вставки 0,0,0
                 {
                     br.SetDatabaseDefaults(acCurDb); // инициализируем новый блок параметрами по умолчанию
 
@@ -86,9 +86,9 @@ namespace Utilities
                     }
                 }
 
-                foreach (ObjectId acObjIdkol in acObjIdColl) // внутри fensys все заносимые блоки - расширенные и есть их дубликаты без расширенных данных!
+                foreach (ObjectId acObjId in acObjIdColl) // внутри fensys все заносимые блоки - расширенные и есть их дубликаты без расширенных данных!
                 {
-                    Entity entity = tr.GetObject(acObjIdkol, OpenMode.ForWrite) as Entity; // по-этому необходимо удалить их
+                    Entity entity = tr.GetObject(acObjId, OpenMode.ForWrite) as Entity; // по-этому необходимо удалить их
                     entity.Erase(true);
                 }
 
