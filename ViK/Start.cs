@@ -6,7 +6,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using System.Resources;
 
 
 namespace ViK
@@ -18,29 +17,28 @@ namespace ViK
         {
             string regionKey = "";
             string regionName = "";
-            string _fenceTypeBack = "";
-            string fenceSystemNameBack = "";
-            string componentsStructureBack = "";
-            string pairOrSingerBack = "";
-            string closingTypeBack = "";
-            string hingeSideBack = "";
-            string _insertPointBack = "";
-            string columnHeightsBack = "";
-            string columnDiametersBack = "";
-            int pointCount = 0;
-            int pointNumber = 0;
-            int sectionCount = 0;
-            int sectionNumber = 0;
-            string poseTypeBack = "";
+            string panelsWidth = "";
+            string panelsHeight = "";
+            string pillarSection = "";
+            string wallThickness = "";
+            string pillarFasteningType = "";
+            string concreteDepth = "";
+            string guardDiametr = "";
+            string panelsHeightAE = "";
+            string fittingsDiametr = "";
+            int rbChecked = 0;
+            int rb1Checked = 0;
+            int doChecked = 0;
+            int do1Checked = 0;
+            string panelName = "";
             Point3d[] pts = new Point3d[5];
-            Point3d[] ptRem2 = new Point3d[5];
+            Point3d[] ptEndToClose = new Point3d[5];
             Point3d[] ptRem3 = new Point3d[5];
-            Point3d[] ptRem4 = new Point3d[5];
             Point3d ptRem1 = new Point3d();
-            double rem1 = 0; //в сторону увеличения
-            double rem2 = 0; //в сторону увеличения
-            double rem3 = 0;
-            double columnOffsetLeftorDown = 150;
+            double oldAngle = 0;
+            double currentAngle = 0;
+            double angleEndToClose = 0;
+            double halfPillar = 150;
             region = "";
             regionToAdd = 0;
             ptToAdd1 = new Point3d(0, 0, 0);
@@ -49,7 +47,6 @@ namespace ViK
             double k2SVikToReg = 0;
             keyFinish = 0;
             int regCount = 0;
-            ResourceManager RM = new ResourceManager(typeof(Start));
             Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
             Editor acDocEd = acDoc.Editor;
@@ -176,18 +173,18 @@ namespace ViK
                             {
                                 string regionNeighbour = "Region" + Convert.ToString(regCount - 1);
                                 string regionNameNeighbour = "Reg" + Convert.ToString(regCount - 1) + "-" + fensysAddName;
-                                Utilities.HandlingXData.ReadRegion(regionNeighbour, regionNameNeighbour, ref fensysAddName, ref _fenceTypeBack, ref fenceSystemNameBack, ref componentsStructureBack,
-                                                        ref pairOrSingerBack, ref closingTypeBack, ref hingeSideBack, ref _insertPointBack, ref columnHeightsBack, ref columnDiametersBack,
-                                                        ref poseTypeBack, ref pointCount, ref pointNumber, ref sectionCount, ref sectionNumber, ref columnOffsetLeftorDown,
-                                                        ref rem1, ref rem2, ref rem3, ref pts, ref ptRem2, ref ptRem3);
+                                Utilities.HandlingXData.ReadRegion(regionNeighbour, regionNameNeighbour, ref fensysAddName, ref panelsWidth, ref panelsHeight, ref pillarSection,
+                                                        ref wallThickness, ref pillarFasteningType, ref concreteDepth, ref guardDiametr, ref panelsHeightAE, ref fittingsDiametr,
+                                                        ref panelName, ref rbChecked, ref rb1Checked, ref doChecked, ref do1Checked, ref halfPillar,
+                                                        ref oldAngle, ref currentAngle, ref angleEndToClose, ref pts, ref ptEndToClose, ref ptRem3);
                                 ptRem1 = ptRem3[0];
                             }
                             regionKey = "Region" + region;
 
-                            Utilities.HandlingXData.ReadRegion(regionKey, regionName, ref fensysAddName, ref _fenceTypeBack, ref fenceSystemNameBack, ref componentsStructureBack,
-                                                        ref pairOrSingerBack, ref closingTypeBack, ref hingeSideBack, ref _insertPointBack, ref columnHeightsBack, ref columnDiametersBack,
-                                                        ref poseTypeBack, ref pointCount, ref pointNumber, ref sectionCount, ref sectionNumber, ref columnOffsetLeftorDown,
-                                                        ref rem1, ref rem2, ref rem3, ref pts, ref ptRem2, ref ptRem3);
+                            Utilities.HandlingXData.ReadRegion(regionKey, regionName, ref fensysAddName, ref panelsWidth, ref panelsHeight, ref pillarSection,
+                                                        ref wallThickness, ref pillarFasteningType, ref concreteDepth, ref guardDiametr, ref panelsHeightAE, ref fittingsDiametr,
+                                                        ref panelName, ref rbChecked, ref rb1Checked, ref doChecked, ref do1Checked, ref halfPillar,
+                                                        ref oldAngle, ref currentAngle, ref angleEndToClose, ref pts, ref ptEndToClose, ref ptRem3);
                         }
                     }
 
@@ -207,7 +204,6 @@ namespace ViK
 
             PromptPointOptions ppo = new PromptPointOptions("");
             PromptPointResult ppr = null;
-            ppo = new PromptPointOptions("");
 
             int OsmodeBack = Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("OSMODE"));
             Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("OSMODE", 0x0400);
@@ -374,7 +370,7 @@ namespace ViK
             {
                 try
                 {
-                    DBDictionary ziwall = (DBDictionary)acTrans.GetObject(acDocEd.Document.Database.NamedObjectsDictionaryId, OpenMode.ForWrite);
+                    DBDictionary namedObjectsDict = (DBDictionary)acTrans.GetObject(acDocEd.Document.Database.NamedObjectsDictionaryId, OpenMode.ForWrite);
 
                     Xrecord xRec = new Xrecord();
 
@@ -418,7 +414,7 @@ namespace ViK
                         new TypedValue(10, ptToAdd2));
 
                     xRec.Data = rb;
-                    ziwall.SetAt(fensysAddName + "-" + Convert.ToString(regionStep), xRec);
+                    namedObjectsDict.SetAt(fensysAddName + "-" + Convert.ToString(regionStep), xRec);
 
                     acTrans.AddNewlyCreatedDBObject(xRec, true);
                 }
