@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;   // Набор сборок стандартной библиотеки .NET
-using System.Resources;
 using System.Windows.Forms;
 using System.Windows.Media.Imaging;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -51,11 +50,6 @@ namespace MiteDor
 
         public static void FLite1(int keyBatton2)
         {
-            ResourceManager res_man = new ResourceManager(typeof(Start));
-            // Получение документа
-            Document doc = Autodesk.AutoCAD.ApplicationServices.Core
-                                            .Application.DocumentManager.MdiActiveDocument;
-            Editor ed = doc.Editor;
             if (keyBatton2 == 2)
             {
                 FliteNet.GetingMessege("MiteDor", "Nothing", "MiteDor", "ru");
@@ -412,8 +406,8 @@ namespace MiteDor
         [CommandMethod("StEv")]
         public static void RemovePlObjEvent()
         {
-            EdGraph.Start pon = new EdGraph.Start();
-            pon.RemovePlObjEvent();
+            EdGraph.Start edGraph = new EdGraph.Start();
+            edGraph.RemovePlObjEvent();
         }
 
         [CommandMethod("EdCo")]
@@ -431,15 +425,15 @@ namespace MiteDor
         [CommandMethod("AddF")]
         public static void AddF()
         {
-            EdGraph.Start pon = new EdGraph.Start();
-            pon.RunFensysCommand("AddF");
+            EdGraph.Start edGraph = new EdGraph.Start();
+            edGraph.RunFensysCommand("AddF");
         }
 
         [CommandMethod("gate")]
         public static void gate()
         {
-            EdGraph.Start pon = new EdGraph.Start();
-            pon.RunFensysCommand("ViK");
+            EdGraph.Start edGraph = new EdGraph.Start();
+            edGraph.RunFensysCommand("ViK");
         }
 
         [CommandMethod("spec")]
@@ -471,8 +465,6 @@ namespace MiteDor
             public event EventHandler CanExecuteChanged;
             public void Execute(object parameter)
             {
-                Document arx = Autodesk.AutoCAD.ApplicationServices.Core.
-                                    Application.DocumentManager.MdiActiveDocument;
                 if (parameter is RibbonButton)
                 {
                     RibbonButton ribbonButton = parameter as RibbonButton;
