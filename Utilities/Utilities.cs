@@ -83,7 +83,6 @@ namespace Utilities
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             // получаем объект базы данных из редактора
             Database db = ed.Document.Database;
-            Database bd = doc.Database;
             Matrix3d UCS = ed.CurrentUserCoordinateSystem;
             Matrix3d UCSinverse = UCS.Inverse();
             string fensysType = "";
