@@ -519,12 +519,12 @@ namespace EdGraph
 							DBDictionary myDict = (DBDictionary)xrecTrans.GetObject(acDoc.Database.NamedObjectsDictionaryId, OpenMode.ForWrite);
 	                        Xrecord xRecTemp = new Xrecord();
 							ResultBuffer rbXRecTemp = new ResultBuffer(
-							        new TypedValue(1, fensysName),
-							        new TypedValue(1, fensysAddName),
-	                                new TypedValue(1, lastAppStatus),
-							        new TypedValue(1, regionsNumber + numRegions),
-							        new TypedValue(1, acPoly.Handle.ToString()),
-							        new TypedValue(1, fensysScaleDouble));
+							        new TypedValue((int)DxfCode.Text, fensysName),
+							        new TypedValue((int)DxfCode.Text, fensysAddName),
+	                                new TypedValue((int)DxfCode.Text, lastAppStatus),
+							        new TypedValue((int)DxfCode.Text, regionsNumber + numRegions),
+							        new TypedValue((int)DxfCode.Text, acPoly.Handle.ToString()),
+							        new TypedValue((int)DxfCode.Text, fensysScaleDouble));
 							
 							xRecTemp.Data = rbXRecTemp;
 	                        myDict.SetAt("fensysHandle", xRecTemp);
