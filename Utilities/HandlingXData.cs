@@ -452,7 +452,7 @@ namespace Utilities
                     acUCSTblRec.XAxis = vecX;
                     acUCSTblRec.YAxis = vecY;
 
-                    ViewportTableRecord acVptblRec = (ViewportTableRecord)tr.GetObject(acDoc.Editor.ActiveViewportId, OpenMode.ForWrite) as ViewportTableRecord;
+                    ViewportTableRecord acVptblRec = (ViewportTableRecord)tr.GetObject(acDoc.Editor.ActiveViewportId, OpenMode.ForWrite);
 
                     acVptblRec.IconAtOrigin = true; // чтобы иконка с пиктограммой ск отображалась в точке вставки блоков
                     acVptblRec.IconEnabled = true;
@@ -461,7 +461,7 @@ namespace Utilities
                 }
                 else if (coorSys == "WCS") // если текущая ск - WCS
                 {
-                    ViewportTableRecord acVptblRec = (ViewportTableRecord)tr.GetObject(acDoc.Editor.ActiveViewportId, OpenMode.ForWrite) as ViewportTableRecord;
+                    ViewportTableRecord acVptblRec = (ViewportTableRecord)tr.GetObject(acDoc.Editor.ActiveViewportId, OpenMode.ForWrite);
 
                     acVptblRec.IconAtOrigin = true; // чтобы иконка с пиктограммой ск отображалась в точке вставки блоков
                     acVptblRec.IconEnabled = true;
@@ -472,7 +472,7 @@ namespace Utilities
                 {
                     acUCSTblRec = tr.GetObject(acUCSTbl["Old_UCS"], OpenMode.ForWrite) as UcsTableRecord; // возвращаем данные прежней сиситемы координат (которая была до первого выбора блока)
 
-                    ViewportTableRecord acVptblRec = (ViewportTableRecord)tr.GetObject(acDoc.Editor.ActiveViewportId, OpenMode.ForWrite) as ViewportTableRecord;
+                    ViewportTableRecord acVptblRec = (ViewportTableRecord)tr.GetObject(acDoc.Editor.ActiveViewportId, OpenMode.ForWrite);
 
                     acVptblRec.IconAtOrigin = true; // чтобы иконка с пиктограммой ск отображалась в точке вставки блоков
                     acVptblRec.IconEnabled = true;

@@ -155,7 +155,7 @@ namespace ViK
                     if (objIds.Length == 0) { Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog("Не выбран объект!"); return; }
                     DBObject pObj = tr.GetObject(objIds[0], OpenMode.ForWrite);
                     BlockTable acBlkTbl = (BlockTable)tr.GetObject(acCurDb.BlockTableId, OpenMode.ForRead);
-                    BlockReference pBlkRef = (pObj) as BlockReference;
+                    BlockReference pBlkRef = pObj as BlockReference;
 
                     if (pBlkRef != null)
                     {
