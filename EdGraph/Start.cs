@@ -649,11 +649,6 @@ namespace EdGraph
 					Xrecord xRecEnt = null;
 					xRecEnt =(Xrecord) xrecTrans.GetObject(pEntId, OpenMode.ForRead);
 					var tpairs = xRecEnt.Data.AsArray();
-					string[] myValues = new string[tpairs.Length];
-					for (int forsa = 0; forsa < tpairs.Length; forsa++)
-					{
-						myValues[forsa] = (string)tpairs[forsa].Value;
-					}
 					fensysName = (string)tpairs[0].Value;
 					xRecName = (string)tpairs[1].Value;
 					lastAppStatus = (string)tpairs[2].Value;
