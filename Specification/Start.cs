@@ -136,7 +136,7 @@ namespace Specification
                         return;
                     }
                     // обекты ObjectId находятся в БД. объекты DBObject во временной памяти, в дальнейшем можно производить операции с блоком, например, вывод на печать всех атрибутов и их значений блока.
-                    DBObject objectOrig = transaction1.GetObject(objectIds1[0], OpenMode.ForWrite);
+                    DBObject objectOrig = transaction1.GetObject(objectIds1[0], OpenMode.ForRead);
                     BlockTable blockTable1 = (BlockTable)transaction1.GetObject(db.BlockTableId, OpenMode.ForRead);
                     // проверка на Block
                     BlockReference blockReference1 = objectOrig as BlockReference;
@@ -258,6 +258,7 @@ namespace Specification
                     PromptIntegerOptions promptIntegerOptions = new PromptIntegerOptions("\n Введите номер начальной вершины:");                   
                     promptIntegerOptions.DefaultValue = 0;
                     PromptIntegerResult promptIntegerResult = doc.Editor.GetInteger(promptIntegerOptions);
+                    if (promptIntegerResult.Status == PromptStatus.Cancel) { Utilities.HandlingXData.WriteFensys(lastAppStatus, fensysAddName, regionCount, factor); return; }
                     firstVertex = promptIntegerResult.Value;
                     if (firstVertex == 0)
                     {
@@ -268,6 +269,7 @@ namespace Specification
                     {
                         promptIntegerOptions = new PromptIntegerOptions("\n Введите номер конечной вершины:");
                         promptIntegerResult = doc.Editor.GetInteger(promptIntegerOptions);
+                        if (promptIntegerResult.Status == PromptStatus.Cancel) { Utilities.HandlingXData.WriteFensys(lastAppStatus, fensysAddName, regionCount, factor); return; }
                         lastVertex = promptIntegerResult.Value;
                         if (lastVertex == 1)
                         {
@@ -332,6 +334,7 @@ namespace Specification
                                 };
                                 //getting information from user
                                 pointResult = doc.Editor.GetPoint(pointOptions);
+                                if (pointResult.Status != PromptStatus.OK) break;
                                 //точка на которую указал пользователь (база позиции)
                                 Point3d basePositionPoint = pointResult.Value;                                
                                 basePositionPoint = basePositionPoint.TransformBy(ucs);
@@ -469,8 +472,8 @@ namespace Specification
                 cell1.CellStyle.SetFont(fnt1);//Cell Content
                 cell1 = row11.CreateCell(2);
                 cell1.SetCellValue("Y, мм");
-                cell1.CellStyle.SetFont(fnt1);
                 cell1.CellStyle = cellStyle11;
+                cell1.CellStyle.SetFont(fnt1);
                 int t = 0;
                 int num11 = 0;
                 if (lastAppStatus == "Замкнуть")

@@ -160,6 +160,7 @@ namespace Utilities
                     {
                         if ((insCheckOut = InsertBlock(blockName + "WP")) == 1) appStatus = "Завершить";
                     }
+                    if (insCheckOut == 1) return;
                     BlockTableRecord RegBlock = (BlockTableRecord)tr.GetObject(bt[blockName + "WP"], OpenMode.ForWrite);
                     BlockReference br01 = new BlockReference(new Point3d(0, 0, 0), RegBlock.ObjectId);
 
@@ -771,6 +772,7 @@ namespace Utilities
             catch (System.Exception exception)
             {
                 ed.WriteMessage(exception.ToString());
+                appStatus = "Завершить";
             }
         }
 

@@ -87,7 +87,7 @@ namespace ViK
             }
 
             Point3d point3d = res.Value;
-            point3d.TransformBy(ucs);
+            point3d = point3d.TransformBy(ucs);
 
 
             if (point3d.X - m_basePoint0.X >= (m_pWidth / 2) && point3d.Y - m_basePoint0.Y >= 0)
@@ -279,9 +279,9 @@ namespace ViK
                     break;
             }
 
+            br.Dispose();
             if(keyBO != keyBO_old)
             {
-                br.Dispose();
                 keyBO_old = keyBO;
             }
             return true;

@@ -56,6 +56,7 @@ namespace ViK
             //Вход в режим определения типа ВиК
             vikChoise vikChoiseForm = new vikChoise();
             vikChoiseForm.ShowDialog();
+            vikChoiseForm.Dispose(); // окно закрыто, выбор остаётся в полях формы
             int vikType = vikChoiseForm.vikChecked;
             string vikTypeString = "";
             string vikWidthSBC = vikChoiseForm.vikWidth;
